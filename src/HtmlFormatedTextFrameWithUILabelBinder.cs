@@ -90,9 +90,8 @@ namespace EnCore
                         }
                         if (symbolicTraits.HasFlag(UIFontDescriptorSymbolicTraits.Italic))
                         {
-                            // Each CreateWithTraits call sets the full trait set, so for text that
-                            // is both bold and italic only italic survives this sequence.
-                            descriptor = descriptor.CreateWithTraits(UIFontDescriptorSymbolicTraits.Italic);
+                            // CreateWithTraits sets the whole trait set, so bold is kept with italic.
+                            descriptor = descriptor.CreateWithTraits(descriptor.SymbolicTraits | UIFontDescriptorSymbolicTraits.Italic);
                         }
                         if (descriptor != null)
                         {

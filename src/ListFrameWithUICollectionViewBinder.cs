@@ -171,9 +171,9 @@ namespace EnCore
 
 		bool IScrollManager.IsScrolledToEnd() {
 			var contentSize = View.ContentSize;
-			// True only when the offset equals the full content height exactly, with X at zero;
-			// bounds height and insets are not subtracted.
-			return View.ContentOffset == new CGPoint((NFloat)0, contentSize.Height);
+			// At the end once the bottom edge of the visible area, less the bottom inset, reaches
+			// the content height, as in the adapter's Scrolled.
+			return View.ContentOffset.Y + View.Bounds.Height - View.ContentInset.Bottom >= contentSize.Height;
 		}
 
 		bool IScrollManager.IsScrolledToStart() {

@@ -129,7 +129,7 @@ namespace EnCore
             }
 
             if (Frame.SelectedItemsIndexes[0] < 0
-                || Frame.SelectedItemsIndexes[0] >= Frame.SelectedItemsIndexes.Length)
+                || Frame.SelectedItemsIndexes[0] >= Frame.ItemsCount)
             {
                 // Assigning here raises PropertyChanged again, which re-enters this method with an
                 // empty array and takes the deselect path above.
@@ -334,9 +334,9 @@ namespace EnCore
         bool IScrollManager.IsScrolledToEnd()
         {
             var contentSize = View.ContentSize;
-            // Equality with the full content height is required here, not just the bottom of the
-            // visible area.
-            return View.ContentOffset == new CoreGraphics.CGPoint(new System.Runtime.InteropServices.NFloat(0f), contentSize.Height);
+            // At the end once the bottom edge of the visible area reaches the content height, as in
+            // the adapter's Scrolled.
+            return View.ContentOffset.Y + View.Bounds.Height - View.ContentInset.Bottom >= contentSize.Height;
         }
 
         bool IScrollManager.IsScrolledToStart()

@@ -376,12 +376,11 @@ namespace EnCore
 
 										if (x.Items.Count == 0) {
 											_sections.Remove(x);
+											_sections.Foreach(s => s.Index = _sections.IndexOf(s));
 											// The key comes from the old item's category, which
 											// the frame may report differently after the item
 											// changed.
 											categoriesToDelete.Add(category ?? "NULL");
-											// Removing a section does not update Index of later
-											// sections, so later index paths rely on a rebuild.
 											CollectionView.DeleteSections(NSIndexSet.FromIndex(x.Index));
 										}
 									}

@@ -737,8 +737,9 @@ namespace EnCore
                                     // Is section now empty ?
                                     if (sec.Items.Count == 0)
                                     {
-                                        // Remove section from table
+                                        // Remove section from table, and renumber the later ones
                                         _sections.Remove(sec);
+                                        _sections.Foreach(s => s.Index = _sections.IndexOf(s));
 
                                         // Remove from sections dictionary
                                         categoriesToRemove.Add(category ?? "NULL");
