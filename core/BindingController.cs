@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Threading;
 
 namespace EnCore
 {
@@ -12,6 +13,7 @@ namespace EnCore
     {
         private WeakReference _view;
         private readonly List<Action> _unsubscribers = new List<Action>();
+        private CancellationTokenSource _tokenSource = new CancellationTokenSource();
 
         public TView View => _view?.Target is TView view ? view : default;
 
@@ -29,6 +31,19 @@ namespace EnCore
         {
             _unsubscribers.ForEach(unsubscribe => unsubscribe());
             _unsubscribers.Clear();
+            _tokenSource.Cancel();
+        }
+
+        /// <summary>
+        /// Cancelled when the binder's work is started anew (<see cref="RecreateToken"/>) or the
+        /// binding ends, so work begun for an older state can tell it is stale.
+        /// </summary>
+        protected CancellationToken Token => _tokenSource.Token;
+
+        protected void RecreateToken()
+        {
+            _tokenSource.Cancel();
+            _tokenSource = new CancellationTokenSource();
         }
 
         protected virtual bool CanBind => true;

@@ -1,0 +1,68 @@
+// Stand-in for the iOS SDK (CoreGraphics) on Linux: keeps state as CoreGraphics does; renders nothing.
+
+namespace CoreGraphics
+{
+    /// <summary>A point; compares by value.</summary>
+    public record struct CGPoint
+    {
+        public static readonly CGPoint Empty;
+
+        public CGPoint(nfloat x, nfloat y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public CGPoint(double x, double y) : this((nfloat)x, (nfloat)y) { }
+
+        public CGPoint(float x, float y) : this((nfloat)x, (nfloat)y) { }
+
+        public nfloat X { get; set; }
+
+        public nfloat Y { get; set; }
+    }
+
+    /// <summary>A size; compares by value.</summary>
+    public record struct CGSize
+    {
+        public CGSize(nfloat width, nfloat height)
+        {
+            Width = width;
+            Height = height;
+        }
+
+        public CGSize(double width, double height) : this((nfloat)width, (nfloat)height) { }
+
+        public nfloat Width { get; set; }
+
+        public nfloat Height { get; set; }
+    }
+
+    /// <summary>A rectangle: a location and a size; compares by value.</summary>
+    public record struct CGRect
+    {
+        public static readonly CGRect Empty;
+
+        public CGRect(CGPoint location, CGSize size)
+        {
+            Location = location;
+            Size = size;
+        }
+
+        public CGRect(nfloat x, nfloat y, nfloat width, nfloat height) : this(new CGPoint(x, y), new CGSize(width, height)) { }
+
+        public CGRect(double x, double y, double width, double height) : this(new CGPoint(x, y), new CGSize(width, height)) { }
+
+        public CGPoint Location { get; set; }
+
+        public CGSize Size { get; set; }
+
+        public nfloat X => Location.X;
+
+        public nfloat Y => Location.Y;
+
+        public nfloat Width => Size.Width;
+
+        public nfloat Height => Size.Height;
+    }
+}
