@@ -419,9 +419,9 @@ namespace EnCore
 								return newSection;
 							});
 
-						// Assumes dictionary enumeration order matches section order; e.g. index 7
-						// after sections holding 3 and 2 items gives local row 2.
-						var localIndex = newIndex - _sectionsByCategories.TakeWhile(x => x.Key != (category ?? "NULL")).Sum(x => x.Value.Items.Count);
+						// Counted over the sections in their order; e.g. index 7 after sections holding
+						// 3 and 2 items gives local row 2.
+						var localIndex = newIndex - _sections.TakeWhile(x => x != section).Sum(x => x.Items.Count);
 						section.Items.Insert(localIndex, newItem);
 						CollectionView.InsertItems(
 							new NSIndexPath[]{

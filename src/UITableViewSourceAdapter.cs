@@ -798,10 +798,10 @@ namespace EnCore
                     });
 
                     // Now that we have a section, we need to find the local index
-                    // This is a very basic algorithm ! Based on a strict ordering !
-                    int localIndex = _sectionsByCategories
-                        .TakeWhile(x => x.Key != (category ?? "NULL"))
-                        .Sum(x => x.Value.Items.Count);
+                    // Items before it are counted over the sections in their order
+                    int localIndex = _sections
+                        .TakeWhile(x => x != sec)
+                        .Sum(x => x.Items.Count);
 
                     // Actual local index is global index minus the sum of item count in previous sections
                     localIndex = flatIndex - localIndex;
