@@ -219,10 +219,10 @@ namespace Foundation
                 : new DateTime((long)ticks, DateTimeKind.Utc);
         }
 
-        /// <summary>Local times are converted to UTC; Unspecified counts as UTC.</summary>
+        /// <summary>Local and Unspecified times are converted to UTC as local times, as DateTime.ToUniversalTime does.</summary>
         public static explicit operator NSDate(DateTime dt)
         {
-            var utc = dt.Kind == DateTimeKind.Local ? dt.ToUniversalTime() : dt;
+            var utc = dt.ToUniversalTime();
             return new NSDate((double)(utc.Ticks - _reference.Ticks) / TimeSpan.TicksPerSecond);
         }
 
