@@ -27,7 +27,7 @@ namespace EnCore.iOS.Tests
             var before = Container.Resolve<ILogService>();
             var module = new ProbeModule();
             Bootstrapper.Run(module);
-            Assert.IsType<MainThreadDispatcher>(module.DispatcherSeen);
+            Assert.Same(Service<IMainThreadDispatcher>.GetInstance(), module.DispatcherSeen);
             Assert.NotSame(before, Service<ILogService>.GetInstance());
 
             var frame = new ValueEditorFrame<int> { Value = 3, Format = v => $"{v} items" };
