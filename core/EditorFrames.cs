@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 
 namespace EnCore
@@ -192,11 +193,14 @@ namespace EnCore
             get => _text;
             set
             {
-                SetText(value);
-                // Text that is no T leaves Value as it was.
+                // Text that is no T leaves Value as it was; both fields hold the new state before either is announced.
                 var converter = TypeDescriptor.GetConverter(typeof(T));
+                var oldValue = _value;
                 if (converter.IsValid(value ?? string.Empty))
-                    SetProperty(ref _value, (T)converter.ConvertFromString(value ?? string.Empty), nameof(Value));
+                    _value = (T)converter.ConvertFromString(value ?? string.Empty);
+                SetText(value);
+                if (!EqualityComparer<T>.Default.Equals(oldValue, _value))
+                    RaisePropertyChanged(nameof(Value));
             }
         }
 

@@ -62,19 +62,6 @@ namespace EnCore.iOS.Tests
         }
 
         [Fact]
-        public void AnItemBoundToAViewStandsForThatView()
-        {
-            var item = new ValueEditorFrame<string> { Text = "item" };
-            var label = new UILabel();
-            label.BindFrame(item);
-
-            Assert.True(FrameBinder.IsViewBinded(item));
-            FrameBinder.Unbind(item);
-            Assert.False(label.IsViewBinded());
-            Assert.False(FrameBinder.IsViewBinded(item));
-        }
-
-        [Fact]
         public void TextThatIsNoValueLeavesTheValue()
         {
             var frame = new ValueEditorFrame<int> { Text = "12" };

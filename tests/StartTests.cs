@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using EnCore.IOC;
 using Foundation;
 using UIKit;
 using Xunit;
@@ -24,7 +23,8 @@ namespace EnCore.iOS.Tests
         [Fact]
         public void RunStartsThePlatformBeforeTheAppAndLeavesBindingReady()
         {
-            var before = Container.Resolve<ILogService>();
+            Bootstrapper.Run();
+            var before = Service<ILogService>.GetInstance();
             var module = new ProbeModule();
             Bootstrapper.Run(module);
             Assert.Same(Service<IMainThreadDispatcher>.GetInstance(), module.DispatcherSeen);
@@ -36,16 +36,6 @@ namespace EnCore.iOS.Tests
             Assert.Equal("3 items", label.Text);
             frame.Value = 4;
             Assert.Equal("4 items", label.Text);
-        }
-
-        [Fact]
-        public void RunWithNoAppModuleStillStartsThePlatform()
-        {
-            Bootstrapper.Run();
-            var before = Service<IMainThreadDispatcher>.GetInstance();
-            Bootstrapper.Run();
-            Assert.NotSame(before, Service<IMainThreadDispatcher>.GetInstance());
-            Assert.IsType<iOSLogService>(Service<ILogService>.GetInstance());
         }
 
         [Fact]

@@ -87,12 +87,13 @@ namespace EnCore.iOS.Tests
             var frame = NewWeight();
             frame.DisplayHint = "Weight";
             var field = Bound(new UITextField(), frame);
+            var label = Bound(new UILabel(), frame);
             Assert.Equal(("5 kg", "Weight"), (field.Text, field.Placeholder));
 
             field.BecomeFirstResponder();
             Assert.Equal("5", field.Text);
             field.InsertText("0");
-            Assert.Equal(50, frame.Value);
+            Assert.Equal((50, "50 kg"), (frame.Value, label.Text));
             field.ResignFirstResponder();
 
             Assert.Equal(("50 kg", false), (field.Text, frame.Active));
