@@ -32,7 +32,8 @@ namespace EnCore
 				View.Enabled = Frame.IsEnabled(FrameState.Default);
 			}
 			else {
-				_lastTintColor = View.TintColor;
+				if (View.TintColor != null)
+					_lastTintColor = View.TintColor;
 				View.TintColor = null;
 				View.Enabled = false;
 			}

@@ -42,23 +42,21 @@ namespace EnCore
                     DispatchQueue.MainQueue.DispatchAsync(
                         () =>
                         {
-                            // The binding may have been released before the queued block runs, so
-                            // a missing view ends the update quietly.
-                            if (View == null)
+                            // The binding may have been released, or the Uri cleared, before the
+                            // queued block runs; either ends the update quietly.
+                            if (View == null || Frame.Uri == null)
                             {
                                 return;
                             }
 
-                            // Frame.Uri is read again here and may have changed since it was
-                            // checked; a null at this point reaches UIImage.FromFile.
                             View.Image = UIImage.FromFile(Frame.Uri);
                         });
                 });
             }
             else
             {
-                // A null Uri clears the image at once on the calling thread, while a non-null Uri
-                // updates it later, so a clear can overtake an earlier pending load.
+                // A null Uri clears the image at once on the calling thread; a pending load then
+                // finds the Uri cleared and leaves the image cleared.
                 View.Image = null;
             }
         }

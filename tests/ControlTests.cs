@@ -55,6 +55,7 @@ namespace EnCore.iOS.Tests
             barButton.Click();
             Assert.Equal(1, _executed);
 
+            command.State = FrameState.Hidden | FrameState.Disabled;
             command.State = FrameState.Default;
             Assert.Same(tint, barButton.TintColor);
             Assert.True(barButton.Enabled);
@@ -178,7 +179,7 @@ namespace EnCore.iOS.Tests
         }
 
         [Fact]
-        public void AnImageLoadsFromItsPathOnceTheMainLoopRunsAndNullClearsIt()
+        public void AnImageLoadsFromItsPathOnceTheMainLoopRunsAndNullClearsItEvenWhileLoading()
         {
             var path = Path.GetTempFileName();
             File.WriteAllBytes(path, new byte[] { 1, 2, 3 });
@@ -197,6 +198,11 @@ namespace EnCore.iOS.Tests
             pathView.BindFrame(null);
             Assert.Null(imageView.Image);
             Assert.Null(pathView.Image);
+
+            frame.Uri = path;
+            frame.Uri = null;
+            TestApp.RunMainLoop(0.3);
+            Assert.Null(imageView.Image);
             File.Delete(path);
         }
 
