@@ -7,53 +7,6 @@ using System.Runtime.CompilerServices;
 namespace EnCore
 {
     /// <summary>
-    /// States a frame can be in; several can hold at once.
-    /// </summary>
-    [Flags]
-    public enum FrameState
-    {
-        Default = 0,
-        Hidden = 1,
-        Disabled = 2,
-        Loading = 4,
-        Valid = 8,
-    }
-
-    /// <summary>
-    /// A view-model that a view is bound to.
-    /// </summary>
-    public interface IFrame : INotifyPropertyChanged
-    {
-        FrameState State { get; set; }
-
-        bool Selected { get; set; }
-
-        /// <summary>
-        /// The extension given to ExtendBy that is a T (or a FrameExtention&lt;T&gt;'s Instance);
-        /// null when there is none.
-        /// </summary>
-        T As<T>() where T : class;
-
-        void ExtendBy<T>(T extension) where T : class;
-
-        bool IsVisible();
-
-        bool IsVisible(FrameState state);
-
-        bool IsEnabled();
-
-        bool IsEnabled(FrameState state);
-    }
-
-    /// <summary>
-    /// Wraps an object that is handed out as a T by <see cref="IFrame.As{T}"/>.
-    /// </summary>
-    public abstract class FrameExtention<T>
-    {
-        public abstract T Instance { get; }
-    }
-
-    /// <summary>
     /// Base of the frames: change notification, state, selection and extensions.
     /// </summary>
     public class Frame : IFrame

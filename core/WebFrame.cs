@@ -1,24 +1,7 @@
 using System;
-using System.Threading.Tasks;
 
 namespace EnCore
 {
-    /// <summary>
-    /// A web page: HTML Content (with Url as its base), or else the page at Url.
-    /// </summary>
-    public interface IWebFrame : IFrame
-    {
-        string Content { get; set; }
-
-        Uri Url { get; set; }
-
-        void PageLoadingStarted(Uri url);
-
-        void PageLoadingFinished(Uri url);
-
-        void PageLoadingFailed(Uri url, Exception error);
-    }
-
     /// <summary>
     /// Plain <see cref="IWebFrame"/>: raises an event for each loading step.
     /// </summary>
@@ -50,29 +33,5 @@ namespace EnCore
         public void PageLoadingFinished(Uri url) => LoadingFinished?.Invoke(url);
 
         public void PageLoadingFailed(Uri url, Exception error) => LoadingFailed?.Invoke(url, error);
-    }
-
-    /// <summary>
-    /// Drives a bound web view; its binder registers itself on the frame.
-    /// </summary>
-    public interface IWebManager
-    {
-        bool CanGoBack();
-
-        bool CanGoForward();
-
-        void GoBack();
-
-        void GoForward();
-
-        void Reload();
-
-        void StopLoading();
-
-        bool IsLoading();
-
-        string GetPageTitle();
-
-        Task<string> EvaluateJavascript(string javascript);
     }
 }
