@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
+using CoreGraphics;
 using EnCore;
 using EnCore.IOC;
 using Foundation;
@@ -60,7 +61,7 @@ namespace Example
             var field = new UITextField();
             var label = new UILabel();
             var button = new UIButton();
-            var table = new UITableView();
+            var table = new UITableView(new CGRect(0, 0, 320, 480));
             field.BindFrame(name);
             label.BindFrame(greeting);
             button.BindFrame(add);

@@ -148,6 +148,7 @@ namespace EnCore.iOS.Tests
             Assert.Equal(10, scroll.GetVisibleItems().Length);
             scroll.ScrollToItem("item5", ScrollPosition.Top, false);
             Assert.Equal(300, scroll.ScrollOffset);
+            Assert.Equal(_frame.DataSource.Skip(5), scroll.GetVisibleItems().Cast<string>());
             foreach (var y in new[] { 399, 400, 450 })
             {
                 scroll.ScrollOffset = y;

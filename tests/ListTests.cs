@@ -176,6 +176,8 @@ namespace EnCore.iOS.Tests
             Assert.Equal(_frame.DataSource, scroll.GetVisibleItems().Cast<string>());
             scroll.ScrollToItem("item5", ScrollPosition.Top, false);
             Assert.Equal(200, scroll.ScrollOffset);
+            Assert.Equal(_frame.DataSource.Skip(5), scroll.GetVisibleItems().Cast<string>());
+            Assert.False(scroll.IsItemVisible("item4"));
             foreach (var y in new[] { 399, 400, 450 })
             {
                 scroll.ScrollOffset = y;

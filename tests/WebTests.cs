@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using CoreGraphics;
 using Foundation;
 using WebKit;
@@ -10,32 +14,76 @@ using Xunit;
 namespace EnCore.iOS.Tests
 {
     /// <summary>
-    /// Issue 9: an IWebFrame in a WKWebView, and IWebManager.
+    /// Issue 9: an IWebFrame in a WKWebView, and IWebManager; pages come from a server of the test's own.
     /// </summary>
     public class WebTests : IDisposable
     {
         private readonly WebFrame _frame = new WebFrame();
         private readonly WKWebView _webView = new WKWebView(CGRect.Empty, new WKWebViewConfiguration());
         private readonly List<string> _events = new List<string>();
+        private readonly HttpListener _server = new HttpListener();
+        private readonly List<string> _cookiesSent = new List<string>();
+        private readonly string _root;
+        private int _visits;
 
         public WebTests()
         {
             TestApp.Start();
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            _root = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+            port.Stop();
+            _server.Prefixes.Add(_root);
+            _server.Start();
+            Task.Run(Serve);
             _frame.LoadingStarted += url => _events.Add($"started {url}");
             _frame.LoadingFinished += url => _events.Add($"finished {url}");
-            _frame.LoadingFailed += (url, error) => _events.Add($"failed {url} {error.Message}");
+            _frame.LoadingFailed += (url, error) => _events.Add($"failed {url}");
         }
 
         public void Dispose()
         {
+            _server.Close();
             NSHttpCookieStorage.SharedStorage.Cookies.ToList().ForEach(NSHttpCookieStorage.SharedStorage.DeleteCookie);
         }
 
-        private NSHttpCookie[] ViewCookies()
+        /// <summary>
+        /// Answers each request with a page named by its path and a cookie of that name, counting the
+        /// visits: "missing" is a 404, "private" a 401 asking for a password, and "broken" breaks off
+        /// its body.
+        /// </summary>
+        private async Task Serve()
         {
-            NSHttpCookie[] cookies = null;
-            _webView.Configuration.WebsiteDataStore.HttpCookieStore.GetAllCookies(c => cookies = c);
-            return cookies;
+            try
+            {
+                while (true)
+                {
+                    var context = await _server.GetContextAsync();
+                    var (page, response) = (context.Request.Url.AbsolutePath.Trim('/'), context.Response);
+                    _cookiesSent.Add(context.Request.Headers["Cookie"]);
+                    response.StatusCode = page == "missing" ? 404 : page == "private" ? 401 : 200;
+                    if (page == "private")
+                        response.AddHeader("WWW-Authenticate", "Basic realm=\"test\"");
+                    response.AppendCookie(new Cookie("visited", page));
+                    var body = Encoding.UTF8.GetBytes($"<title>{page}</title><body>{page} {++_visits}</body>");
+                    response.ContentLength64 = body.Length + (page == "broken" ? 100 : 0);
+                    response.OutputStream.Write(body);
+                    if (page == "broken")
+                        response.Abort();
+                    else
+                        response.Close();
+                }
+            }
+            catch (Exception) when (!_server.IsListening)
+            {
+                // The test has ended.
+            }
+        }
+
+        private void Load(string page)
+        {
+            _frame.Url = new Uri(new Uri(_root), page);
+            TestApp.RunMainLoop();
         }
 
         [Fact]
@@ -48,7 +96,9 @@ namespace EnCore.iOS.Tests
             _webView.BindFrame(_frame);
             TestApp.RunMainLoop();
 
-            Assert.Equal("session", ViewCookies().Single().Name);
+            NSHttpCookie[] viewCookies = null;
+            _webView.Configuration.WebsiteDataStore.HttpCookieStore.GetAllCookies(c => viewCookies = c);
+            Assert.Equal("session", viewCookies.Single().Name);
             Assert.Equal(new[] { "started https://example.org/base/", "finished https://example.org/base/" }, _events);
             Assert.Equal("<p>Hi</p>", _frame.Content);
             var manager = _frame.As<IWebManager>();
@@ -58,38 +108,54 @@ namespace EnCore.iOS.Tests
         }
 
         [Fact]
-        public void AUrlAloneLoadsThePageAndAMissingFileFails()
+        public void AUrlLoadsFromTheServer_WithTheCookiesGoingBothWays()
         {
-            var page = Path.GetTempFileName();
-            File.WriteAllText(page, "<body>From file</body>");
-            _frame.Url = new Uri(page);
+            NSHttpCookieStorage.SharedStorage.SetCookie(new NSHttpCookie("session", "42", "/", "127.0.0.1"));
+            _frame.Url = new Uri(_root + "page");
+
             _webView.BindFrame(_frame);
             TestApp.RunMainLoop();
-            Assert.Equal("From file", _frame.Content);
 
-            var missing = new Uri(page + ".missing");
-            _frame.Url = missing;
-            TestApp.RunMainLoop();
-            Assert.StartsWith($"failed {missing} ", _events.Last());
-            File.Delete(page);
+            Assert.Equal("session=42", _cookiesSent.Single());
+            Assert.Equal(new[] { $"started {_root}page", $"finished {_root}page" }, _events);
+            Assert.Equal(("page 1", "page"), (_frame.Content, _frame.As<IWebManager>().GetPageTitle()));
+            Assert.Equal("page", NSHttpCookieStorage.SharedStorage.Cookies.Single(c => c.Name == "visited").Value);
         }
 
         [Fact]
-        public void SettingTheFrameLoadsNullLoadsAnEmptyPageAndTheManagerNavigates()
+        public void OnlyHttpResponsesLoad_A404AndAPasswordPageToo_AndALoadWithNoResponseKeepsThePage()
         {
-            _frame.Content = "<title>One</title><body>1</body>";
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "<body>From file</body>");
             _webView.BindFrame(_frame);
             TestApp.RunMainLoop();
-            _frame.Content = "<title>Two</title><body>2</body>";
+
+            foreach (var page in new[] { "missing", "private", new Uri(file).AbsoluteUri, new Uri(file + ".gone").AbsoluteUri })
+                Load(page);
+            File.Delete(file);
+
+            Assert.Equal(new[] { $"started {_root}missing", $"finished {_root}missing", $"started {_root}private", $"finished {_root}private" }, _events);
+            Assert.Equal(("private 2", "private"), (_frame.Content, _frame.As<IWebManager>().GetPageTitle()));
+        }
+
+        [Fact]
+        public void TheManagerGoesBackForwardAndReloads_AndNullLoadsAnEmptyPage()
+        {
+            _frame.Url = new Uri(_root + "one");
+            _webView.BindFrame(_frame);
             TestApp.RunMainLoop();
+            Load("two");
             var manager = _frame.As<IWebManager>();
-            Assert.Equal("Two", manager.GetPageTitle());
 
             manager.GoBack();
             TestApp.RunMainLoop();
-            Assert.Equal("1", _frame.Content);
-            Assert.True(manager.CanGoForward());
-            Assert.Equal("One", manager.EvaluateJavascript("document.title").Result);
+            Assert.Equal(("one 3", true), (_frame.Content, manager.CanGoForward()));
+            manager.GoForward();
+            TestApp.RunMainLoop();
+            manager.Reload();
+            TestApp.RunMainLoop();
+            Assert.Equal(("two 5", false), (_frame.Content, manager.CanGoForward()));
+            Assert.Equal("two 5", manager.EvaluateJavascript("document.body.innerHTML").Result);
             Assert.ThrowsAny<Exception>(() => manager.EvaluateJavascript("alert(1)").Result);
 
             _frame.Content = null;
@@ -99,25 +165,14 @@ namespace EnCore.iOS.Tests
         }
 
         [Fact]
-        public void TheDelegateCancelsNonHttpResponsesCopiesCookiesBackAndDefaultsChallenges()
+        public void ABodyThatBreaksOffAfterCommitFailsWithItsUrl()
         {
             _webView.BindFrame(_frame);
             TestApp.RunMainLoop();
-            var navigationDelegate = (WKNavigationDelegate)_webView.NavigationDelegate;
-            var policies = new List<WKNavigationResponsePolicy>();
-            var url = new NSUrl("https://example.org/");
-            _webView.Configuration.WebsiteDataStore.HttpCookieStore.SetCookieAsync(new NSHttpCookie("token", "7", "/", "example.org")).Wait();
 
-            navigationDelegate.DecidePolicy(_webView, new WKNavigationResponse(new NSUrlResponse(url)), policies.Add);
-            Assert.Empty(NSHttpCookieStorage.SharedStorage.Cookies);
-            navigationDelegate.DecidePolicy(_webView, new WKNavigationResponse(new NSHttpUrlResponse(url, 200)), policies.Add);
-            TestApp.RunMainLoop();
+            Load("broken");
 
-            Assert.Equal(new[] { WKNavigationResponsePolicy.Cancel, WKNavigationResponsePolicy.Allow }, policies);
-            Assert.Equal("token", NSHttpCookieStorage.SharedStorage.Cookies.Single().Name);
-            NSUrlSessionAuthChallengeDisposition? disposition = null;
-            navigationDelegate.DidReceiveAuthenticationChallenge(_webView, new NSUrlAuthenticationChallenge(), (d, credential) => disposition = d);
-            Assert.Equal(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, disposition);
+            Assert.Equal(new[] { $"started {_root}broken", $"failed {_root}broken" }, _events);
         }
     }
 }

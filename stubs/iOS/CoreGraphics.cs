@@ -13,8 +13,6 @@ namespace CoreGraphics
             Y = y;
         }
 
-        public CGPoint(double x, double y) : this((nfloat)x, (nfloat)y) { }
-
         public CGPoint(float x, float y) : this((nfloat)x, (nfloat)y) { }
 
         public nfloat X { get; set; }
@@ -30,8 +28,6 @@ namespace CoreGraphics
             Width = width;
             Height = height;
         }
-
-        public CGSize(double width, double height) : this((nfloat)width, (nfloat)height) { }
 
         public nfloat Width { get; set; }
 
@@ -51,15 +47,9 @@ namespace CoreGraphics
 
         public CGRect(nfloat x, nfloat y, nfloat width, nfloat height) : this(new CGPoint(x, y), new CGSize(width, height)) { }
 
-        public CGRect(double x, double y, double width, double height) : this(new CGPoint(x, y), new CGSize(width, height)) { }
-
         public CGPoint Location { get; set; }
 
         public CGSize Size { get; set; }
-
-        public nfloat X => Location.X;
-
-        public nfloat Y => Location.Y;
 
         public nfloat Width => Size.Width;
 

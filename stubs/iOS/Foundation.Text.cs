@@ -14,7 +14,6 @@ namespace Foundation
     public enum NSDocumentType
     {
         Unknown = -1,
-        PlainText = 0,
         HTML = 3,
     }
 
@@ -28,7 +27,6 @@ namespace Foundation
     [Flags]
     public enum NSAttributedStringEnumeration : ulong
     {
-        None = 0,
         LongestEffectiveRangeNotRequired = 1 << 20,
     }
 

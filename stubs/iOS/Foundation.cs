@@ -18,6 +18,7 @@ namespace Foundation
     {
         private static readonly ConcurrentQueue<Action> _queue = new ConcurrentQueue<Action>();
         private static TaskCompletionSource _posted = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        private static int _awaited;
 
         [ThreadStatic]
         private static bool _running;
@@ -30,9 +31,21 @@ namespace Foundation
             Interlocked.Exchange(ref _posted, new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously)).TrySetResult();
         }
 
+        /// <summary>Posts the continuation when the task has ended; RunUntil waits for it, past its deadline if need be.</summary>
+        public static void When<T>(Task<T> task, Action<Task<T>> then)
+        {
+            Interlocked.Increment(ref _awaited);
+            task.ContinueWith(ended =>
+            {
+                Post(() => then(ended));
+                Interlocked.Decrement(ref _awaited);
+            }, TaskScheduler.Default);
+        }
+
         /// <summary>
-        /// Runs queued work, waiting for more until the deadline, then whatever is still ready. It
-        /// waits on a task, so that a waiting pool thread gets the thread pool to add threads.
+        /// Runs queued work, waiting for more until the deadline and while awaited work (When) is
+        /// out, then whatever is still ready. It waits on a task, so that a waiting pool thread gets
+        /// the thread pool to add threads.
         /// </summary>
         public static void RunUntil(DateTime deadlineUtc)
         {
@@ -43,9 +56,10 @@ namespace Foundation
                 while (true)
                 {
                     var posted = Volatile.Read(ref _posted).Task;
+                    var left = (int)Math.Clamp(Math.Ceiling((deadlineUtc - DateTime.UtcNow).TotalMilliseconds), 0, int.MaxValue);
                     if (_queue.TryDequeue(out var action))
                         action();
-                    else if (!posted.Wait((int)Math.Clamp(Math.Ceiling((deadlineUtc - DateTime.UtcNow).TotalMilliseconds), 0, int.MaxValue)))
+                    else if (!posted.Wait(Volatile.Read(ref _awaited) > 0 ? Math.Max(left, 10) : left) && Volatile.Read(ref _awaited) == 0)
                         return;
                 }
             }
@@ -114,11 +128,10 @@ namespace Foundation
         public override int GetHashCode() => ToString().GetHashCode();
     }
 
-    /// <summary>Order of two compared objects.</summary>
+    /// <summary>Order of two compared objects; 0 when they are the same.</summary>
     public enum NSComparisonResult : long
     {
         Ascending = -1,
-        Same = 0,
         Descending = 1,
     }
 
@@ -264,7 +277,6 @@ namespace Foundation
     /// <summary>Encodings of strings.</summary>
     public enum NSStringEncoding : ulong
     {
-        UTF8 = 4,
         Unicode = 10,
     }
 
@@ -278,7 +290,7 @@ namespace Foundation
             Bytes = bytes;
         }
 
-        /// <summary>Unicode gives UTF-16 with a byte order mark, as Foundation writes it.</summary>
+        /// <summary>Unicode gives UTF-16 with a byte order mark, as Foundation writes it; other encodings give UTF-8.</summary>
         public static NSData FromString(string s, NSStringEncoding encoding)
         {
             ArgumentNullException.ThrowIfNull(s);
@@ -315,44 +327,31 @@ namespace Foundation
         }
     }
 
-    /// <summary>An error: domain, code and user info.</summary>
+    /// <summary>An error; what it says is in its user info.</summary>
     public class NSError : NSObject
     {
-        public NSError(NSString domain, nint code, NSDictionary userInfo)
+        internal NSError(NSDictionary userInfo)
         {
-            Domain = domain?.ToString();
-            Code = code;
-            UserInfo = userInfo ?? new NSDictionary();
+            UserInfo = userInfo;
         }
-
-        public string Domain { get; }
-
-        public nint Code { get; }
 
         public NSDictionary UserInfo { get; }
 
-        public string LocalizedDescription => UserInfo["NSLocalizedDescription"]?.ToString() ?? $"The operation couldn’t be completed. ({Domain} error {Code}.)";
+        public string LocalizedDescription => UserInfo["NSLocalizedDescription"]?.ToString();
 
         public string LocalizedFailureReason => UserInfo["NSLocalizedFailureReason"]?.ToString();
-
-        public override string ToString() => $"Error Domain={Domain} Code={Code} \"{LocalizedDescription}\"";
     }
 
-    /// <summary>An exception carrying an NSError.</summary>
+    /// <summary>An exception for an NSError.</summary>
     public class NSErrorException : Exception
     {
-        public NSErrorException(NSError error) : base(error.LocalizedDescription)
-        {
-            Error = error;
-        }
-
-        public NSError Error { get; }
+        public NSErrorException(NSError error) : base(error.LocalizedDescription) { }
     }
 
     /// <summary>A URL, kept as its string.</summary>
     public class NSUrl : NSObject
     {
-        public NSUrl(string urlString)
+        internal NSUrl(string urlString)
         {
             AbsoluteString = urlString ?? throw new ArgumentNullException(nameof(urlString));
         }
@@ -384,7 +383,7 @@ namespace Foundation
     /// <summary>A response to a URL request.</summary>
     public class NSUrlResponse : NSObject
     {
-        public NSUrlResponse(NSUrl url, string mimetype = null, nint expectedContentLength = -1, string textEncodingName = null)
+        internal NSUrlResponse(NSUrl url)
         {
             Url = url;
         }
@@ -395,7 +394,7 @@ namespace Foundation
     /// <summary>A response to an HTTP request.</summary>
     public class NSHttpUrlResponse : NSUrlResponse
     {
-        public NSHttpUrlResponse(NSUrl url, nint statusCode, string httpVersion = null, NSDictionary headerFields = null) : base(url)
+        internal NSHttpUrlResponse(NSUrl url, nint statusCode) : base(url)
         {
             StatusCode = statusCode;
         }
@@ -468,9 +467,6 @@ namespace Foundation
     /// <summary>How an authentication challenge is answered.</summary>
     public enum NSUrlSessionAuthChallengeDisposition : long
     {
-        UseCredential = 0,
         PerformDefaultHandling = 1,
-        CancelAuthenticationChallenge = 2,
-        RejectProtectionSpace = 3,
     }
 }

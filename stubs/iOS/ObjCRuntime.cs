@@ -3,18 +3,9 @@ using System;
 
 namespace ObjCRuntime
 {
-    /// <summary>Handle of a native object; here only a number that the handle constructors pass along.</summary>
+    /// <summary>Handle of a native object; there are none here, so the handle constructors get an empty one.</summary>
     public readonly struct NativeHandle
     {
-        private readonly IntPtr _handle;
-
-        public NativeHandle(IntPtr handle)
-        {
-            _handle = handle;
-        }
-
-        public static implicit operator IntPtr(NativeHandle value) => value._handle;
-
-        public static implicit operator NativeHandle(IntPtr value) => new NativeHandle(value);
+        public static implicit operator NativeHandle(IntPtr value) => default;
     }
 }

@@ -46,6 +46,9 @@ namespace UIKit
 
         internal virtual void DidScroll() { }
 
+        /// <summary>Whether a span of the content meets the visible area, ContentOffset.Y to ContentOffset.Y + Bounds.Height.</summary>
+        internal bool Shows(nfloat top, nfloat height) => top < ContentOffset.Y + Bounds.Height && top + height > ContentOffset.Y;
+
         /// <summary>Scrolls to show a span at the top (1), middle (2), bottom (3) or just into view (0), within the content.</summary>
         internal void ScrollToSpan(nfloat top, nfloat height, int position)
         {
@@ -86,7 +89,7 @@ namespace UIKit
         }
 
         /// <summary>A waiting view (prepared for reuse), else a new one of the registered class, else null.</summary>
-        public UIView Dequeue(string key, string identifier)
+        public UIView Dequeue(string key)
         {
             ArgumentNullException.ThrowIfNull(key);
             if (_waiting.TryGetValue(key, out var queue) && queue.Count > 0)
@@ -102,7 +105,6 @@ namespace UIKit
                 ?? type.GetConstructor(flags, new[] { typeof(IntPtr) })?.Invoke(new object[] { IntPtr.Zero })
                 ?? Activator.CreateInstance(type, true));
             view.ReuseKey = key;
-            view.ReuseId = new NSString(identifier);
             return view;
         }
     }
@@ -236,7 +238,6 @@ namespace UIKit
     /// <summary>Style of a table cell.</summary>
     public enum UITableViewCellStyle : long
     {
-        Default = 0,
     }
 
     /// <summary>Accessory shown at a cell's end.</summary>
@@ -263,9 +264,6 @@ namespace UIKit
     public enum UITableViewScrollPosition : long
     {
         None = 0,
-        Top = 1,
-        Middle = 2,
-        Bottom = 3,
     }
 
     /// <summary>Kind of a section's supplementary view.</summary>
@@ -290,7 +288,6 @@ namespace UIKit
         public UITableViewCell(UITableViewCellStyle style, NSString reuseIdentifier)
         {
             ReuseKey = reuseIdentifier?.ToString();
-            ReuseId = reuseIdentifier;
         }
 
         public UITableViewCell(UITableViewCellStyle style, string reuseIdentifier) : this(style, (NSString)reuseIdentifier) { }
@@ -301,8 +298,6 @@ namespace UIKit
 
         public UITableViewCellAccessory Accessory { get; set; }
 
-        public NSString ReuseIdentifier => ReuseId;
-
         /// <summary>Called when the table hands the cell out again from its reuse pool.</summary>
         public virtual void PrepareForReuse() { }
 
@@ -312,11 +307,7 @@ namespace UIKit
     /// <summary>A reusable section header or footer of a table.</summary>
     public class UITableViewHeaderFooterView : UIView
     {
-        public UITableViewHeaderFooterView() { }
-
         public UITableViewHeaderFooterView(NativeHandle handle) : base(handle) { }
-
-        public NSString ReuseIdentifier => ReuseId;
 
         public virtual void PrepareForReuse() { }
 
@@ -346,13 +337,9 @@ namespace UIKit
 
         public virtual void WillDisplayFooterView(UITableView tableView, UIView footerView, nint section) { }
 
-        public virtual NSIndexPath WillSelectRow(UITableView tableView, NSIndexPath indexPath) => indexPath;
-
         public virtual NSIndexPath WillDeselectRow(UITableView tableView, NSIndexPath indexPath) => indexPath;
 
         public virtual void RowSelected(UITableView tableView, NSIndexPath indexPath) { }
-
-        public virtual void RowDeselected(UITableView tableView, NSIndexPath indexPath) { }
 
         public virtual void AccessoryButtonTapped(UITableView tableView, NSIndexPath indexPath) { }
 
@@ -367,16 +354,14 @@ namespace UIKit
 
     /// <summary>
     /// A table: asks its Source for sections, rows, heights, cells and header/footer views (a new
-    /// Source at the next layout pass), all rows counting as visible; TapRow and TapAccessoryButton
-    /// stand for the user's taps.
+    /// Source at the next layout pass); the visible rows are those the heights place in the
+    /// visible area. TapRow and TapAccessoryButton stand for the user's taps.
     /// </summary>
     public class UITableView : UIScrollView
     {
         private readonly ListState _list = new ListState();
         private readonly List<nfloat[]> _heights = new List<nfloat[]>();
         private UITableViewSource _source;
-
-        public UITableView() { }
 
         public UITableView(CGRect frame) : base(frame) { }
 
@@ -411,17 +396,17 @@ namespace UIKit
         /// <summary>Null when no row is selected.</summary>
         public NSIndexPath[] IndexPathsForSelectedRows => _list.SelectedPaths;
 
-        public NSIndexPath[] IndexPathsForVisibleRows => _list.Loaded(Load).AllPaths;
+        public NSIndexPath[] IndexPathsForVisibleRows => _list.Loaded(Load).AllPaths.Where(p => Shows(RowTop(p), _heights[p.Section][p.Row + 1])).ToArray();
 
         public void RegisterClassForCellReuse(Type cellType, string reuseIdentifier) => _list.Cells.Register(cellType, reuseIdentifier);
 
         public void RegisterClassForHeaderFooterViewReuse(Type aClass, string reuseIdentifier) => _list.Extras.Register(aClass, reuseIdentifier);
 
-        public UITableViewCell DequeueReusableCell(string identifier) => (UITableViewCell)_list.Cells.Dequeue(identifier, identifier);
+        public UITableViewCell DequeueReusableCell(string identifier) => (UITableViewCell)_list.Cells.Dequeue(identifier);
 
         public UITableViewCell DequeueReusableCell(string reuseIdentifier, NSIndexPath indexPath) => DequeueReusableCell(reuseIdentifier);
 
-        public UITableViewHeaderFooterView DequeueReusableHeaderFooterView(string reuseIdentifier) => (UITableViewHeaderFooterView)_list.Extras.Dequeue(reuseIdentifier, reuseIdentifier);
+        public UITableViewHeaderFooterView DequeueReusableHeaderFooterView(string reuseIdentifier) => (UITableViewHeaderFooterView)_list.Extras.Dequeue(reuseIdentifier);
 
         public UITableViewCell CellAt(NSIndexPath indexPath) => _list.Loaded(Load).Visible.GetValueOrDefault(ListState.Check(indexPath)) as UITableViewCell;
 
@@ -459,15 +444,14 @@ namespace UIKit
         public void ScrollToRow(NSIndexPath indexPath, UITableViewScrollPosition atScrollPosition, bool animated)
         {
             _list.Loaded(Load).CheckExists(indexPath);
-            var top = Sum(_heights.Take(indexPath.Section).SelectMany(h => h)) + Sum(_heights[indexPath.Section].Take(indexPath.Row + 1));
-            ScrollToSpan(top, _heights[indexPath.Section][indexPath.Row + 1], (int)atScrollPosition);
+            ScrollToSpan(RowTop(indexPath), _heights[indexPath.Section][indexPath.Row + 1], (int)atScrollPosition);
         }
 
         /// <summary>
         /// User action: a tap on the row. With selection off it fires the cell's tap recognizers;
         /// otherwise a selected row of a multiple selection is deselected (WillDeselectRow, whose null
-        /// cancels, then RowDeselected), else the single selection's other row is deselected so, then
-        /// WillSelectRow (null cancels), the row is selected, RowSelected.
+        /// cancels), else the single selection's other row is deselected so, then the row is
+        /// selected, RowSelected.
         /// </summary>
         public void TapRow(NSIndexPath indexPath)
         {
@@ -487,11 +471,8 @@ namespace UIKit
                 foreach (var previous in _list.Selected.Where(p => !p.Equals(indexPath)).ToArray())
                     TapDeselect(previous);
             }
-            var selected = Source.WillSelectRow(this, indexPath);
-            if (selected == null)
-                return;
-            _list.Select(selected, AllowsMultipleSelection);
-            Source.RowSelected(this, selected);
+            _list.Select(indexPath, AllowsMultipleSelection);
+            Source.RowSelected(this, indexPath);
         }
 
         /// <summary>User action: a tap on the row's accessory button.</summary>
@@ -504,13 +485,14 @@ namespace UIKit
         private void TapDeselect(NSIndexPath indexPath)
         {
             var deselected = Source.WillDeselectRow(this, indexPath);
-            if (deselected == null)
-                return;
-            DeselectRow(deselected, false);
-            Source.RowDeselected(this, deselected);
+            if (deselected != null)
+                DeselectRow(deselected, false);
         }
 
         private static nfloat Sum(IEnumerable<nfloat> values) => values.Aggregate((nfloat)0, (a, b) => a + b);
+
+        /// <summary>Top of the row: the heights of the sections before it and of its section's header and rows before it.</summary>
+        private nfloat RowTop(NSIndexPath path) => Sum(_heights.Take(path.Section).SelectMany(h => h)) + Sum(_heights[path.Section].Take(path.Row + 1));
 
         /// <summary>Recycles the shown views, then asks counts, all heights, then each section's header, cells and footer.</summary>
         private void Load()
@@ -574,12 +556,12 @@ namespace UIKit
     /// <summary>Lays out a collection view.</summary>
     public class UICollectionViewLayout : NSObject { }
 
-    /// <summary>Lays items out in lines, top to bottom.</summary>
+    /// <summary>Lays items out in lines, top to bottom, with UIKit's default sizes.</summary>
     public class UICollectionViewFlowLayout : UICollectionViewLayout
     {
-        public CGSize ItemSize { get; set; } = new CGSize(50, 50);
+        internal CGSize ItemSize { get; } = new CGSize(50, 50);
 
-        public nfloat MinimumLineSpacing { get; set; } = 10;
+        internal nfloat MinimumLineSpacing { get; } = 10;
     }
 
     /// <summary>A reusable view of a collection view.</summary>
@@ -590,12 +572,6 @@ namespace UIKit
         public UICollectionReusableView(CGRect frame) : base(frame) { }
 
         public UICollectionReusableView(NativeHandle handle) : base(handle) { }
-
-        public NSString ReuseIdentifier => ReuseId;
-
-        public virtual void PrepareForReuse() { }
-
-        internal override void Reuse() => PrepareForReuse();
     }
 
     /// <summary>An item of a collection view.</summary>
@@ -632,19 +608,22 @@ namespace UIKit
         public virtual void Scrolled(UIScrollView scrollView) { }
     }
 
-    /// <summary>A collection view: asks its Source like a table, and each registered supplementary kind per section; TapItem stands for the user's tap.</summary>
+    /// <summary>
+    /// A collection view: asks its Source like a table, and each registered supplementary kind per
+    /// section, but no sizes: the flow layout places the items, and the visible items are those it
+    /// places in the visible area. TapItem stands for the user's tap.
+    /// </summary>
     public class UICollectionView : UIScrollView
     {
         private readonly ListState _list = new ListState();
         private readonly List<string> _kinds = new List<string>();
+        private readonly UICollectionViewFlowLayout _layout;
         private UICollectionViewSource _source;
 
         public UICollectionView(CGRect frame, UICollectionViewLayout layout) : base(frame)
         {
-            CollectionViewLayout = layout;
+            _layout = layout as UICollectionViewFlowLayout ?? new UICollectionViewFlowLayout();
         }
-
-        public UICollectionViewLayout CollectionViewLayout { get; set; }
 
         public UICollectionViewSource Source
         {
@@ -660,7 +639,7 @@ namespace UIKit
 
         public bool AllowsMultipleSelection { get; set; }
 
-        public NSIndexPath[] IndexPathsForVisibleItems => _list.Loaded(Load).AllPaths;
+        public NSIndexPath[] IndexPathsForVisibleItems => _list.Loaded(Load).AllPaths.Where(p => Shows(ItemTop(p), ItemSize.Height)).ToArray();
 
         public void RegisterClassForCell(Type cellType, string reuseIdentifier) => _list.Cells.Register(cellType, reuseIdentifier);
 
@@ -671,9 +650,9 @@ namespace UIKit
             _list.Extras.Register(viewType, kind + "/" + reuseIdentifier);
         }
 
-        public UICollectionReusableView DequeueReusableCell(string reuseIdentifier, NSIndexPath indexPath) => (UICollectionReusableView)_list.Cells.Dequeue(reuseIdentifier, reuseIdentifier);
+        public UICollectionReusableView DequeueReusableCell(string reuseIdentifier, NSIndexPath indexPath) => (UICollectionReusableView)_list.Cells.Dequeue(reuseIdentifier);
 
-        public UICollectionReusableView DequeueReusableSupplementaryView(NSString kind, string identifier, NSIndexPath indexPath) => (UICollectionReusableView)_list.Extras.Dequeue(kind + "/" + identifier, identifier);
+        public UICollectionReusableView DequeueReusableSupplementaryView(NSString kind, string identifier, NSIndexPath indexPath) => (UICollectionReusableView)_list.Extras.Dequeue(kind + "/" + identifier);
 
         public UICollectionViewCell CellForItem(NSIndexPath indexPath) => _list.Loaded(Load).Visible.GetValueOrDefault(ListState.Check(indexPath)) as UICollectionViewCell;
 
@@ -701,25 +680,14 @@ namespace UIKit
 
         public void DeleteSections(NSIndexSet sections) => _list.Update(false, null, sections, Load);
 
-        public void SelectItem(NSIndexPath path, bool animated, UICollectionViewScrollPosition scrollPosition)
-        {
-            _list.Select(path, AllowsMultipleSelection);
-            if (scrollPosition != UICollectionViewScrollPosition.None)
-                ScrollToItem(path, scrollPosition, animated);
-        }
-
-        public void DeselectItem(NSIndexPath path, bool animated) => _list.Selected.Remove(ListState.Check(path));
-
         /// <summary>Sets ContentOffset from the item's line in the flow layout.</summary>
         public void ScrollToItem(NSIndexPath indexPath, UICollectionViewScrollPosition scrollPosition, bool animated)
         {
             _list.Loaded(Load).CheckExists(indexPath);
-            var (height, perLine) = Metrics();
-            var lines = _list.Counts.Take(indexPath.Section).Sum(count => (count + perLine - 1) / perLine) + indexPath.Item / perLine;
             var position = scrollPosition.HasFlag(UICollectionViewScrollPosition.Top) ? 1
                 : scrollPosition.HasFlag(UICollectionViewScrollPosition.CenteredVertically) ? 2
                 : scrollPosition.HasFlag(UICollectionViewScrollPosition.Bottom) ? 3 : 0;
-            ScrollToSpan(lines * height, ItemSize.Height, position);
+            ScrollToSpan(ItemTop(indexPath), ItemSize.Height, position);
         }
 
         /// <summary>
@@ -765,14 +733,20 @@ namespace UIKit
 
         internal override void DidScroll() => Source?.Scrolled(this);
 
-        private CGSize ItemSize => (CollectionViewLayout as UICollectionViewFlowLayout)?.ItemSize ?? new CGSize(50, 50);
+        private CGSize ItemSize => _layout.ItemSize;
 
         /// <summary>Height of a line with its spacing, and items per line.</summary>
         private (nfloat Height, int PerLine) Metrics()
         {
             var size = ItemSize;
-            var spacing = (CollectionViewLayout as UICollectionViewFlowLayout)?.MinimumLineSpacing ?? 10;
-            return (size.Height + spacing, size.Width > 0 ? Math.Max(1, (int)(Frame.Width / size.Width)) : 1);
+            return (size.Height + _layout.MinimumLineSpacing, size.Width > 0 ? Math.Max(1, (int)(Frame.Width / size.Width)) : 1);
+        }
+
+        /// <summary>Top of the item's line: the lines of the sections before it and of its section's items before it.</summary>
+        private nfloat ItemTop(NSIndexPath path)
+        {
+            var (height, perLine) = Metrics();
+            return (_list.Counts.Take(path.Section).Sum(count => (count + perLine - 1) / perLine) + path.Item / perLine) * height;
         }
 
         /// <summary>Recycles the shown views, then asks counts, then per section its supplementary views and cells.</summary>

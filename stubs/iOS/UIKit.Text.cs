@@ -167,16 +167,8 @@ namespace UIKit
         }
     }
 
-    /// <summary>Event data of a search bar's text change.</summary>
-    public class UISearchBarTextChangedEventArgs : EventArgs
-    {
-        public UISearchBarTextChangedEventArgs(string searchText)
-        {
-            SearchText = searchText;
-        }
-
-        public string SearchText { get; set; }
-    }
+    /// <summary>Event data of a search bar's text change; the text is the bar's own.</summary>
+    public class UISearchBarTextChangedEventArgs : EventArgs { }
 
     /// <summary>A search bar: an inner text field among its subviews does the editing; Click* stand for the user's taps.</summary>
     public class UISearchBar : UIView
@@ -188,7 +180,7 @@ namespace UIKit
             AddSubview(_field);
             _field.EditingDidBegin += (sender, e) => OnEditingStarted?.Invoke(this, e);
             _field.EditingDidEnd += (sender, e) => OnEditingStopped?.Invoke(this, e);
-            _field.EditingChanged += (sender, e) => TextChanged?.Invoke(this, new UISearchBarTextChangedEventArgs(_field.Text));
+            _field.EditingChanged += (sender, e) => TextChanged?.Invoke(this, new UISearchBarTextChangedEventArgs());
         }
 
         public event EventHandler<UISearchBarTextChangedEventArgs> TextChanged;

@@ -62,9 +62,8 @@ namespace UIKit
 
         protected UIView(NSObjectFlag t) : base(t) { }
 
-        /// <summary>Key of the reuse pool the view came from, and the identifier it was asked by.</summary>
+        /// <summary>Key of the reuse pool the view came from.</summary>
         internal string ReuseKey;
-        internal NSString ReuseId;
 
         public virtual CGRect Frame { get; set; }
 
@@ -75,8 +74,6 @@ namespace UIKit
         }
 
         public bool Hidden { get; set; }
-
-        public UIColor TintColor { get; set; }
 
         public UIView Superview { get; private set; }
 
@@ -174,29 +171,15 @@ namespace UIKit
     {
         public static UIDevice CurrentDevice { get; } = new UIDevice();
 
-        public string SystemVersion => "17.0";
-
-        public bool CheckSystemVersion(int major, int minor) => new Version(major, minor) <= Version.Parse(SystemVersion);
+        public bool CheckSystemVersion(int major, int minor) => new Version(major, minor) <= new Version(17, 0);
     }
 
-    /// <summary>Insets of the four edges.</summary>
+    /// <summary>Insets of the top and bottom edges.</summary>
     public record struct UIEdgeInsets
     {
-        public UIEdgeInsets(nfloat top, nfloat left, nfloat bottom, nfloat right)
-        {
-            Top = top;
-            Left = left;
-            Bottom = bottom;
-            Right = right;
-        }
-
         public nfloat Top { get; set; }
 
-        public nfloat Left { get; set; }
-
         public nfloat Bottom { get; set; }
-
-        public nfloat Right { get; set; }
     }
 
     /// <summary>Recognizes a gesture on its view and calls its targets; Recognize stands for the user's gesture.</summary>
@@ -245,24 +228,16 @@ namespace UIKit
         }
     }
 
-    /// <summary>An image read from a file.</summary>
+    /// <summary>An image from a file; nothing of it is kept, as nothing is drawn.</summary>
     public class UIImage : NSObject
     {
-        private UIImage(string path, byte[] bytes)
-        {
-            Path = path;
-            Bytes = bytes;
-        }
-
-        internal string Path { get; }
-
-        internal byte[] Bytes { get; }
+        private UIImage() { }
 
         /// <summary>Null when the file is missing.</summary>
         public static UIImage FromFile(string filename)
         {
             ArgumentNullException.ThrowIfNull(filename);
-            return File.Exists(filename) ? new UIImage(filename, File.ReadAllBytes(filename)) : null;
+            return File.Exists(filename) ? new UIImage() : null;
         }
     }
 

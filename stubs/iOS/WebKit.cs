@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using CoreGraphics;
 using Foundation;
@@ -31,6 +33,31 @@ namespace WebKit
                 cookies = Cookies.ToArray();
             completionHandler(cookies);
         }
+
+        /// <summary>The Cookie header of a request to the URI: the cookies whose domain and path match it.</summary>
+        internal string HeaderFor(Uri uri)
+        {
+            var jar = new CookieContainer();
+            lock (Cookies)
+            {
+                foreach (var cookie in Cookies.Where(c => c.Domain != null))
+                    jar.Add(new Cookie(cookie.Name, cookie.Value, cookie.Path, cookie.Domain));
+            }
+            return jar.GetCookieHeader(uri);
+        }
+
+        /// <summary>Keeps the cookies of a response's Set-Cookie headers.</summary>
+        internal void Receive(Uri uri, IEnumerable<string> setCookies)
+        {
+            var jar = new CookieContainer();
+            foreach (var header in setCookies)
+                jar.SetCookies(uri, header);
+            lock (Cookies)
+            {
+                foreach (Cookie cookie in jar.GetAllCookies())
+                    NSHttpCookie.Store(Cookies, new NSHttpCookie(cookie.Name, cookie.Value, cookie.Path, cookie.Domain));
+            }
+        }
     }
 
     /// <summary>Website data of web views; of the data types only cookies are kept.</summary>
@@ -38,7 +65,7 @@ namespace WebKit
     {
         private static readonly NSString _cookies = new NSString("WKWebsiteDataTypeCookies");
 
-        public static WKWebsiteDataStore DefaultDataStore { get; } = new WKWebsiteDataStore();
+        internal static WKWebsiteDataStore DefaultDataStore { get; } = new WKWebsiteDataStore();
 
         public static NSSet<NSString> AllWebsiteDataTypes { get; } = new NSSet<NSString>(_cookies, new NSString("WKWebsiteDataTypeDiskCache"), new NSString("WKWebsiteDataTypeMemoryCache"), new NSString("WKWebsiteDataTypeLocalStorage"));
 
@@ -68,7 +95,7 @@ namespace WebKit
     /// <summary>A response a navigation received.</summary>
     public class WKNavigationResponse : NSObject
     {
-        public WKNavigationResponse(NSUrlResponse response)
+        internal WKNavigationResponse(NSUrlResponse response)
         {
             Response = response;
         }
@@ -101,16 +128,22 @@ namespace WebKit
     public delegate void WKJavascriptEvaluationResult(NSObject result, NSError error);
 
     /// <summary>
-    /// A web view. Loads are queued on the main queue: an HTML string, or a file: URL's file (an
-    /// http(s) URL fails: there is no network). A load keeps the page, URL (about:blank for HTML
-    /// without a base) and title, joins the history, then calls DidCommitNavigation and
-    /// DidFinishNavigation; a failure calls DidFailNavigation. Scripts: document.body.innerHTML
-    /// and document.title.
+    /// A web view. A URL load fetches the page: a file: URL's file, or an http(s) request carrying
+    /// the cookie store's cookies for the host, whose Set-Cookie headers go into that store (a 401
+    /// asking for a password first goes to DidReceiveAuthenticationChallenge). With the response
+    /// DecidePolicy is asked: Cancel ends the load; Allow commits it (URL, history,
+    /// DidCommitNavigation), then the page read in full is kept with its title and
+    /// DidFinishNavigation is called, while a body that breaks off calls DidFailNavigation. A load
+    /// with no response keeps the old page: WebKit tells only didFailProvisionalNavigation, which
+    /// nothing here overrides. An HTML string commits and finishes with no response. A new load
+    /// replaces one still going; the callbacks come on the main queue.
     /// </summary>
     public class WKWebView : UIView
     {
+        private static readonly HttpClient _client = new HttpClient(new SocketsHttpHandler { UseCookies = false });
         private readonly List<(NSUrl Url, string Html)> _history = new List<(NSUrl, string)>();
-        private int _current = -1, _pending, _generation;
+        private int _current = -1;
+        private WKNavigation _loading;
         private string _html;
 
         public WKWebView(CGRect frame, WKWebViewConfiguration configuration) : base(frame)
@@ -129,7 +162,7 @@ namespace WebKit
 
         public string Title { get; private set; }
 
-        public bool IsLoading => _pending > 0;
+        public bool IsLoading => _loading != null;
 
         public bool CanGoBack => _current > 0;
 
@@ -138,10 +171,10 @@ namespace WebKit
         public WKNavigation LoadHtmlString(string htmlString, NSUrl baseUrl)
         {
             ArgumentNullException.ThrowIfNull(htmlString);
-            return Start(() => (baseUrl ?? new NSUrl("about:blank"), htmlString), null);
+            return Show(baseUrl ?? new NSUrl("about:blank"), htmlString, null);
         }
 
-        public WKNavigation LoadRequest(NSUrlRequest request) => Start(() => Fetch(request.Url), null);
+        public WKNavigation LoadRequest(NSUrlRequest request) => Request(request.Url, null);
 
         public WKNavigation GoBack() => CanGoBack ? Revisit(_current - 1) : null;
 
@@ -149,24 +182,17 @@ namespace WebKit
 
         public WKNavigation Reload() => _current >= 0 ? Revisit(_current) : null;
 
-        /// <summary>Drops the loads that have not run yet.</summary>
-        public void StopLoading()
-        {
-            _generation++;
-            _pending = 0;
-        }
+        /// <summary>Ends the load that is going; it calls nothing more.</summary>
+        public void StopLoading() => _loading = null;
 
-        /// <summary>Answers document.body.innerHTML (the whole page when it has no body) and document.title; any other script ends with an error.</summary>
+        /// <summary>Answers document.body.innerHTML from the page (the whole page when it has no body); any other script ends with an error.</summary>
         public void EvaluateJavaScript(string javascript, WKJavascriptEvaluationResult completionHandler)
         {
-            var script = javascript?.Trim().TrimEnd(';').Trim();
             var body = Regex.Match(_html ?? "", @"<body[^>]*>(.*)</body>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-            var result = script == "document.body.innerHTML" ? (body.Success ? body.Groups[1].Value : _html ?? "")
-                : script == "document.title" ? Title ?? "" : null;
-            if (result != null)
-                completionHandler?.Invoke(new NSString(result), null);
+            if (javascript?.Trim().TrimEnd(';').Trim() == "document.body.innerHTML")
+                completionHandler?.Invoke(new NSString(body.Success ? body.Groups[1].Value : _html ?? ""), null);
             else
-                completionHandler?.Invoke(null, Error("WKErrorDomain", 4, "A JavaScript exception occurred", null));
+                completionHandler?.Invoke(null, Error("A JavaScript exception occurred", null));
         }
 
         public Task<NSObject> EvaluateJavaScriptAsync(string javascript)
@@ -182,65 +208,135 @@ namespace WebKit
             return done.Task;
         }
 
-        /// <summary>Loads a history entry again, a file from the disk.</summary>
+        /// <summary>Loads a history entry again: a requested page is fetched anew.</summary>
         private WKNavigation Revisit(int index)
         {
-            var entry = _history[index];
-            return Start(() => entry.Url.IsFileUrl ? Fetch(entry.Url) : entry, index);
+            var (url, html) = _history[index];
+            return html == null ? Request(url, index) : Show(url, html, index);
         }
 
-        /// <summary>Queues a load; the page is made when it runs, and an NSErrorException from that fails it.</summary>
-        private WKNavigation Start(Func<(NSUrl Url, string Html)> page, int? historyIndex)
+        /// <summary>An HTML string: commits and finishes on the main queue.</summary>
+        private WKNavigation Show(NSUrl url, string html, int? historyIndex)
         {
-            var navigation = new WKNavigation();
-            var generation = _generation;
-            _pending++;
+            var navigation = _loading = new WKNavigation();
             MainLoop.Post(() =>
             {
-                if (generation != _generation)
-                    return;
-                (NSUrl Url, string Html) loaded;
-                try
-                {
-                    loaded = page();
-                }
-                catch (NSErrorException e)
-                {
-                    _pending--;
-                    NavigationDelegate?.DidFailNavigation(this, navigation, e.Error);
-                    return;
-                }
-                if (historyIndex == null)
-                {
-                    _history.RemoveRange(_current + 1, _history.Count - _current - 1);
-                    _history.Add(loaded);
-                    _current = _history.Count - 1;
-                }
-                else
-                {
-                    _current = historyIndex.Value;
-                }
-                (Url, _html) = loaded;
-                var title = Regex.Match(_html, @"<title[^>]*>(.*?)</title>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-                Title = title.Success ? WebUtility.HtmlDecode(title.Groups[1].Value).Trim() : "";
-                NavigationDelegate?.DidCommitNavigation(this, navigation);
-                _pending--;
-                NavigationDelegate?.DidFinishNavigation(this, navigation);
+                if (_loading == navigation && Commit(navigation, url, html, historyIndex))
+                    Finish(navigation, html);
             });
             return navigation;
         }
 
-        /// <summary>A file: URL's file; anything else fails, as there is no network.</summary>
-        private static (NSUrl, string) Fetch(NSUrl url)
+        /// <summary>A URL: fetched, then the challenge and the policy are asked on the main queue.</summary>
+        private WKNavigation Request(NSUrl url, int? historyIndex)
         {
-            if (url.IsFileUrl && File.Exists(url.Path))
-                return (url, File.ReadAllText(url.Path));
-            throw new NSErrorException(url.IsFileUrl
-                ? Error("NSURLErrorDomain", -1100, "The requested URL was not found on this server.", url)
-                : Error("NSURLErrorDomain", -1009, "The Internet connection appears to be offline.", url));
+            var navigation = _loading = new WKNavigation();
+            MainLoop.When(Fetch(url, Configuration.WebsiteDataStore.HttpCookieStore), fetched =>
+            {
+                if (_loading != navigation)
+                    return;
+                if (!fetched.IsCompletedSuccessfully)
+                {
+                    _loading = null;
+                    return;
+                }
+                var (response, body, challenged) = fetched.Result;
+                var decide = () => Decide(new WKNavigationResponse(response), policy =>
+                {
+                    if (_loading != navigation)
+                        return;
+                    if (policy != WKNavigationResponsePolicy.Allow)
+                        _loading = null;
+                    else if (Commit(navigation, response.Url, null, historyIndex))
+                        MainLoop.When(body, read => Read(navigation, read));
+                });
+                if (challenged && NavigationDelegate != null)
+                    NavigationDelegate.DidReceiveAuthenticationChallenge(this, new NSUrlAuthenticationChallenge(), (disposition, credential) => decide());
+                else
+                    decide();
+            });
+            return navigation;
         }
 
-        private static NSError Error(string domain, nint code, string description, NSUrl url)
+        /// <summary>The delegate decides; with none the response is allowed.</summary>
+        private void Decide(WKNavigationResponse response, Action<WKNavigationResponsePolicy> decisionHandler)
+        {
+            if (NavigationDelegate == null)
+                decisionHandler(WKNavigationResponsePolicy.Allow);
+            else
+                NavigationDelegate.DecidePolicy(this, response, decisionHandler);
+        }
+
+        /// <summary>Makes the URL the current page (a history entry's, or a new entry); false when a callback started another load.</summary>
+        private bool Commit(WKNavigation navigation, NSUrl url, string html, int? historyIndex)
+        {
+            if (historyIndex == null)
+            {
+                _history.RemoveRange(_current + 1, _history.Count - _current - 1);
+                _history.Add((url, html));
+                _current = _history.Count - 1;
+            }
+            else
+            {
+                _current = historyIndex.Value;
+            }
+            (Url, _html, Title) = (url, "", "");
+            NavigationDelegate?.DidCommitNavigation(this, navigation);
+            return _loading == navigation;
+        }
+
+        private void Read(WKNavigation navigation, Task<string> read)
+        {
+            if (_loading != navigation)
+                return;
+            if (read.IsCompletedSuccessfully)
+            {
+                Finish(navigation, read.Result);
+                return;
+            }
+            _loading = null;
+            NavigationDelegate?.DidFailNavigation(this, navigation, Error("The network connection was lost.", Url));
+        }
+
+        private void Finish(WKNavigation navigation, string html)
+        {
+            _html = html;
+            var title = Regex.Match(html, @"<title[^>]*>(.*?)</title>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            Title = title.Success ? WebUtility.HtmlDecode(title.Groups[1].Value).Trim() : "";
+            _loading = null;
+            NavigationDelegate?.DidFinishNavigation(this, navigation);
+        }
+
+        /// <summary>
+        /// The response, its body as it is read, and whether it asks for a password: a file: URL's
+        /// file, else an http(s) request with NSURLRequest's 60-second timeout. A missing file or a
+        /// refused connection faults.
+        /// </summary>
+        private static async Task<(NSUrlResponse, Task<string>, bool)> Fetch(NSUrl url, WKHttpCookieStore cookies)
+        {
+            if (url.IsFileUrl)
+                return (new NSUrlResponse(url), Task.FromResult(await File.ReadAllTextAsync(url.Path)), false);
+            var uri = new Uri(url.AbsoluteString);
+            var request = new HttpRequestMessage(HttpMethod.Get, uri);
+            var cookieHeader = cookies.HeaderFor(uri);
+            if (cookieHeader.Length > 0)
+                request.Headers.Add("Cookie", cookieHeader);
+            var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(60));
+            var response = await _client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, timeout.Token);
+            var answered = response.RequestMessage.RequestUri;
+            cookies.Receive(answered, response.Headers.TryGetValues("Set-Cookie", out var set) ? set : Array.Empty<string>());
+            return (new NSHttpUrlResponse(answered, (int)response.StatusCode), ReadBody(response, timeout),
+                response.StatusCode == HttpStatusCode.Unauthorized && response.Headers.WwwAuthenticate.Count > 0);
+        }
+
+        private static async Task<string> ReadBody(HttpResponseMessage response, CancellationTokenSource timeout)
+        {
+            using (response)
+            using (timeout)
+                return await response.Content.ReadAsStringAsync(timeout.Token);
+        }
+
+        private static NSError Error(string description, NSUrl url)
         {
             var keys = new List<NSObject> { new NSString("NSLocalizedDescription"), new NSString("NSLocalizedFailureReason") };
             var values = new List<NSObject> { new NSString(description), new NSString(description.TrimEnd('.')) };
@@ -249,7 +345,7 @@ namespace WebKit
                 keys.Add(new NSString("NSErrorFailingURLStringKey"));
                 values.Add(new NSString(url.AbsoluteString));
             }
-            return new NSError(new NSString(domain), code, NSDictionary.FromObjectsAndKeys(values.ToArray(), keys.ToArray()));
+            return new NSError(NSDictionary.FromObjectsAndKeys(values.ToArray(), keys.ToArray()));
         }
     }
 }
