@@ -6,7 +6,7 @@ namespace EnCore.List
     /// <summary>
     /// Creates table sources from a factory given at construction.
     /// </summary>
-    class TableViewAdapterProvider : ITableViewSourceProvider
+    public class TableViewAdapterProvider : ITableViewSourceProvider
     {
         private readonly Func<IListFrame, UITableView, UITableViewSource> _createAdapter;
 
@@ -25,7 +25,7 @@ namespace EnCore.List
     /// The generic form casts the frame to ListFrame&lt;T&gt;; any other frame type throws
     /// InvalidCastException in CreateSource.
     /// </summary>
-    class TableViewAdapterProvider<T> : ITableViewSourceProvider where T : class
+    public class TableViewAdapterProvider<T> : ITableViewSourceProvider where T : class
     {
         private readonly Func<ListFrame<T>, UITableView, UITableViewSource> _createAdapter;
 
