@@ -186,9 +186,9 @@ namespace EnCore.iOS.Tests
 
             public void Unbind() => Log += "-" + Item;
 
-            protected internal override bool ShouldSelect() => Selectable;
+            protected override bool ShouldSelect() => Selectable;
 
-            protected internal override bool ShouldHighlight() => Highlightable;
+            protected override bool ShouldHighlight() => Highlightable;
         }
 
         private class SectionView : UICollectionReusableView, IBindableSupplementaryView<UICollectionView, UICollectionViewSource>
