@@ -47,9 +47,8 @@ namespace EnCore
 		/// <inheritdoc/>
 		public override void ItemSelected(UICollectionView collectionView, NSIndexPath indexPath) {
 			var index = GetItemIndex(indexPath);
-			// Appending does not check for an existing entry, so the index can appear twice in the
-			// selection.
-			_frame.SelectedItemsIndexes = _frame.SelectedItemsIndexes.AppendItem(index).ToArray();
+			if (!_frame.SelectedItemsIndexes.Contains(index))
+				_frame.SelectedItemsIndexes = _frame.SelectedItemsIndexes.AppendItem(index).ToArray();
 			_frame.ItemClick(_frame.GetItemAtIndex(index));
 		}
 

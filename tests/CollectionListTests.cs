@@ -99,8 +99,8 @@ namespace EnCore.iOS.Tests
         }
 
         [Theory]
-        [InlineData(false, "b d b", new[] { 1 })]
-        [InlineData(true, "b d", new[] { 3 })]
+        [InlineData(false, "b d b b", new[] { 1 })]
+        [InlineData(true, "b d b", new[] { 3, 1 })]
         public void TapItem_SelectsAndClicks_UnlessAManagedCellRefuses(bool multiple, string clicks, int[] selected)
         {
             _view.AllowsMultipleSelection = multiple;
@@ -108,12 +108,12 @@ namespace EnCore.iOS.Tests
             CellAt(0).Selectable = false;
             CellAt(2).Highlightable = false;
 
-            foreach (var item in new[] { 0, 1, 2, 3, 1 })
+            foreach (var item in new[] { 0, 1, 2, 3, 1, 1 })
                 _view.TapItem(Path(item));
 
             Assert.Equal(clicks, string.Join(" ", _clicks));
             Assert.Equal(selected, _frame.SelectedItemsIndexes);
-            Assert.Equal(selected, _view.GetIndexPathsForSelectedItems().Select(p => p.Item));
+            Assert.Equal(selected.Order(), _view.GetIndexPathsForSelectedItems().Select(p => p.Item).Order());
         }
 
         [Fact]
