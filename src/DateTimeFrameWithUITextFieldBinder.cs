@@ -87,6 +87,8 @@ namespace EnCore
             View.EditingDidEnd -= OnEditingDidEnd;
             View.EditingChanged -= OnViewTextChanged;
             View.InputView = null;
+            if (Frame.DoneToolbarRequired)
+                DoneToolbarHelper.RemoveDoneToolbar(View);
 
             base.Unbind();
         }
@@ -142,7 +144,7 @@ namespace EnCore
 
         /// <summary>
         /// Inline style drops the picker and shows a number pad; TimeShort is shown with a
-        /// date-only picker.
+        /// time picker.
         /// </summary>
         void UpdateMode()
         {
@@ -167,7 +169,7 @@ namespace EnCore
                     _picker.Mode = UIDatePickerMode.Time;
                     break;
                 case DateInputMode.TimeShort:
-                    _picker.Mode = UIDatePickerMode.Date;
+                    _picker.Mode = UIDatePickerMode.Time;
                     break;
                 default:
                     _picker.Mode = UIDatePickerMode.DateAndTime;

@@ -19,7 +19,7 @@ namespace EnCore
             }
             else
             {
-                NSRunLoop.Main.InvokeOnMainThread( action );
+                NSRunLoop.Main.BeginInvokeOnMainThread( action );
             }
         }
     }

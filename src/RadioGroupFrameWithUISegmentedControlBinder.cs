@@ -31,7 +31,9 @@ namespace EnCore
         {
             if (args.PropertyName == nameof(Frame.Items))
             {
+                // Rebuilding the segments clears the selection, so the frame's is applied again.
                 UpdateItems();
+                UpdateSelectedSegment();
             }
 
             if(args.PropertyName == nameof(Frame.SelectedItemIndex))

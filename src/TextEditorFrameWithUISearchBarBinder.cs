@@ -79,8 +79,7 @@ namespace EnCore
 
         private void UpdateKeyboardReturnKey()
         {
-            // Go maps to Continue, and values not listed here leave the current return key
-            // unchanged.
+            // Values not listed here leave the current return key unchanged.
             switch (Frame.ReturnKeyType)
             {
                 case EditorRequestType.Default:
@@ -96,7 +95,7 @@ namespace EnCore
                     View.ReturnKeyType = UIReturnKeyType.Search;
                     break;
                 case EditorRequestType.Go:
-                    View.ReturnKeyType = UIReturnKeyType.Continue;
+                    View.ReturnKeyType = UIReturnKeyType.Go;
                     break;
                 case EditorRequestType.Done:
                     View.ReturnKeyType = UIReturnKeyType.Done;

@@ -60,7 +60,7 @@ namespace EnCore
                     View.ReturnKeyType = UIReturnKeyType.Search;
                     break;
                 case EditorRequestType.Go:
-                    View.ReturnKeyType = UIReturnKeyType.Continue;
+                    View.ReturnKeyType = UIReturnKeyType.Go;
                     break;
                 case EditorRequestType.Done:
                     View.ReturnKeyType = UIReturnKeyType.Done;
@@ -114,6 +114,9 @@ namespace EnCore
             // Puts back the handler that was installed before binding.
             View.ShouldChangeCharacters = _changeHandler;
             _changeHandler = null;
+            View.ShouldReturn = null;
+            if (Frame.DoneToolbarRequired)
+                DoneToolbarHelper.RemoveDoneToolbar(View);
             base.Unbind();
         }
 

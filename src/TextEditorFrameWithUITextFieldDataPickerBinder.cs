@@ -50,11 +50,11 @@ namespace EnCore
             if (Frame is ValueEditorFrame<DateTime>)
                 date = (Frame as ValueEditorFrame<DateTime>).Value;
             else
-                DateTime.TryParse(Frame.Text, out date);
+                DateTime.TryParse(Frame.Text, null, System.Globalization.DateTimeStyles.AssumeLocal, out date);
             
-            // Returns early when the picker already shows this date, so no needless update is
-            // made.
-            if ((DateTime)_picker.Date == date)
+            // Returns early when the picker already shows this moment (it gives UTC), so no
+            // needless update is made.
+            if ((DateTime)_picker.Date == date.ToUniversalTime())
                 return;
             
             // An unset or unparsable date makes the picker open at the current time.

@@ -55,6 +55,8 @@ namespace EnCore
             View.ShouldChangeText = null;
 			View.Started -= OnEditingStarted;
 			View.Ended -= OnEditingEnded;
+            if (Frame.DoneToolbarRequired)
+                DoneToolbarHelper.RemoveDoneToolbar(View);
             base.Unbind();
         }
 
@@ -75,7 +77,7 @@ namespace EnCore
                     View.ReturnKeyType = UIReturnKeyType.Search;
                     break;
                 case EditorRequestType.Go:
-                    View.ReturnKeyType = UIReturnKeyType.Continue;
+                    View.ReturnKeyType = UIReturnKeyType.Go;
                     break;
                 case EditorRequestType.Done:
                     View.ReturnKeyType = UIReturnKeyType.Done;

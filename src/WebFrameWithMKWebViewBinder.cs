@@ -161,9 +161,8 @@ namespace EnCore
 
         Task<string> IWebManager.EvaluateJavascript(string javascript)
         {   
-            // Throws on continuation if the script fails or returns null, because Result is read
-            // without a check.
-            return View.EvaluateJavaScriptAsync(javascript).ContinueWith(task => task.Result.ToString());
+            // A failing script faults the returned task; a script without a value gives null.
+            return View.EvaluateJavaScriptAsync(javascript).ContinueWith(task => task.Result?.ToString());
         }
 
         string IWebManager.GetPageTitle()
@@ -206,14 +205,14 @@ namespace EnCore
             }
 
             /// <summary>
-            /// Non-HTTP responses are cancelled. HTTP responses first copy the web view's cookies
-            /// back into the shared storage, so the native side sees cookies set by the page.
+            /// Every response is allowed. HTTP responses first copy the web view's cookies back into
+            /// the shared storage, so the native side sees cookies set by the page.
             /// </summary>
             public override void DecidePolicy(WKWebView webView, WKNavigationResponse navigationResponse, Action<WKNavigationResponsePolicy> decisionHandler)
             {
                 if (!(navigationResponse.Response is NSHttpUrlResponse))
                 {
-                    decisionHandler?.Invoke(WKNavigationResponsePolicy.Cancel);
+                    decisionHandler?.Invoke(WKNavigationResponsePolicy.Allow);
                     return;
                 }
 

@@ -157,6 +157,8 @@ namespace EnCore.iOS.Tests
             segments.SelectedSegment = 2;
             segments.SendActionForControlEvents(UIControlEvent.ValueChanged);
             Assert.Equal(2, frame.SelectedItemIndex);
+            frame.Items = new List<string> { "x", "y", "z" };
+            Assert.Equal(2, (int)segments.SelectedSegment);
 
             frame.SelectedItemIndex = -5;
             Assert.Equal(-1, (int)segments.SelectedSegment);

@@ -56,6 +56,8 @@ namespace EnCore.iOS.Tests
             Assert.Equal((_day.AddDays(-1), _day.AddDays(1), _day.AddDays(1)), (Local(picker.MinimumDate), Local(picker.MaximumDate), Local(picker.Date)));
             Assert.Equal((15, "Europe/Berlin"), ((int)picker.MinuteInterval, picker.TimeZone.Name));
             Assert.Equal((UIDatePickerStyle.Compact, UIDatePickerMode.Time), (picker.PreferredDatePickerStyle, picker.Mode));
+            frame.Mode = DateInputMode.TimeAndDuration;
+            Assert.Equal(UIDatePickerMode.CountDownTimer, picker.Mode);
 
             picker.Date = (NSDate)_day.AddHours(2);
             picker.SendActionForControlEvents(UIControlEvent.ValueChanged | UIControlEvent.EditingDidBegin);
@@ -107,6 +109,8 @@ namespace EnCore.iOS.Tests
             ((UIToolbar)field.InputAccessoryView).Items[0].Click();
             Assert.Equal(("03.06.2020 12:00", _day.AddDays(2)), (field.Text, frame.SelectedDate));
             Assert.Equal(new[] { EditorRequestType.Confirm }, _requests);
+            frame.Mode = DateInputMode.TimeShort;
+            Assert.Equal(UIDatePickerMode.Time, picker.Mode);
         }
 
         [Theory]

@@ -47,7 +47,7 @@ namespace EnCore.iOS.Tests
 
             Task.Run(() => dispatcher.BeginInvoke(() => ran.Add("queued"))).Wait();
             Assert.Empty(ran);
-            NSRunLoop.Main.InvokeOnMainThread(() =>
+            NSRunLoop.Main.BeginInvokeOnMainThread(() =>
             {
                 dispatcher.BeginInvoke(() => ran.Add("at once"));
                 ran.Add("after");

@@ -104,7 +104,7 @@ namespace EnCore.iOS.Tests
         [InlineData(InputType.Email, UIKeyboardType.EmailAddress, false, EditorRequestType.Next, UIReturnKeyType.Next, true)]
         [InlineData(InputType.Number, UIKeyboardType.DecimalPad, false, EditorRequestType.Send, UIReturnKeyType.Send, true)]
         [InlineData(InputType.Phone, UIKeyboardType.PhonePad, false, EditorRequestType.Search, UIReturnKeyType.Search, true)]
-        [InlineData(InputType.TextPassword, UIKeyboardType.Default, true, EditorRequestType.Go, UIReturnKeyType.Continue, true)]
+        [InlineData(InputType.TextPassword, UIKeyboardType.Default, true, EditorRequestType.Go, UIReturnKeyType.Go, true)]
         [InlineData(InputType.Email, UIKeyboardType.EmailAddress, false, EditorRequestType.Done, UIReturnKeyType.Done, true)]
         public void KeyboardAndReturnKeyFollowTheFrame(InputType input, UIKeyboardType keyboard, bool secure,
             EditorRequestType request, UIReturnKeyType key, bool handled)
@@ -172,6 +172,9 @@ namespace EnCore.iOS.Tests
             Assert.Equal(new[] { EditorRequestType.Send, EditorRequestType.Go }, _requests);
 
             frame.DoneToolbarRequired = false;
+            Assert.Null(field.InputAccessoryView);
+            frame.DoneToolbarRequired = true;
+            field.Unbind();
             Assert.Null(field.InputAccessoryView);
         }
 

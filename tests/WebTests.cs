@@ -123,19 +123,21 @@ namespace EnCore.iOS.Tests
         }
 
         [Fact]
-        public void OnlyHttpResponsesLoad_A404AndAPasswordPageToo_AndALoadWithNoResponseKeepsThePage()
+        public void HttpAndFilePagesLoad_A404AndAPasswordPageToo_AndALoadWithNoResponseKeepsThePage()
         {
             var file = Path.GetTempFileName();
             File.WriteAllText(file, "<body>From file</body>");
             _webView.BindFrame(_frame);
             TestApp.RunMainLoop();
 
-            foreach (var page in new[] { "missing", "private", new Uri(file).AbsoluteUri, new Uri(file + ".gone").AbsoluteUri })
+            var fileUrl = new Uri(file).AbsoluteUri;
+            foreach (var page in new[] { "missing", "private", fileUrl, new Uri(file + ".gone").AbsoluteUri })
                 Load(page);
             File.Delete(file);
 
-            Assert.Equal(new[] { $"started {_root}missing", $"finished {_root}missing", $"started {_root}private", $"finished {_root}private" }, _events);
-            Assert.Equal(("private 2", "private"), (_frame.Content, _frame.As<IWebManager>().GetPageTitle()));
+            Assert.Equal(new[] { $"started {_root}missing", $"finished {_root}missing", $"started {_root}private", $"finished {_root}private",
+                $"started {fileUrl}", $"finished {fileUrl}" }, _events);
+            Assert.Equal("From file", _frame.Content);
         }
 
         [Fact]

@@ -93,14 +93,11 @@ namespace Foundation
 
         protected virtual void Dispose(bool disposing) { }
 
-        /// <summary>Runs the action at once on the main thread; from another thread it is queued on the main queue.</summary>
-        public void InvokeOnMainThread(Action action)
+        /// <summary>Queues the action on the main queue and returns at once, from any thread.</summary>
+        public void BeginInvokeOnMainThread(Action action)
         {
             ArgumentNullException.ThrowIfNull(action);
-            if (MainLoop.IsMain)
-                action();
-            else
-                MainLoop.Post(action);
+            MainLoop.Post(action);
         }
     }
 
@@ -232,9 +229,11 @@ namespace Foundation
                 : new DateTime((long)ticks, DateTimeKind.Utc);
         }
 
-        /// <summary>Local and Unspecified times are converted to UTC as local times, as DateTime.ToUniversalTime does.</summary>
+        /// <summary>Local and UTC times only: a time of Unspecified kind names no moment, and throws.</summary>
         public static explicit operator NSDate(DateTime dt)
         {
+            if (dt.Kind == DateTimeKind.Unspecified)
+                throw new ArgumentException("DateTime.Kind must be DateTimeKind.Local or DateTimeKind.Utc", nameof(dt));
             var utc = dt.ToUniversalTime();
             return new NSDate((double)(utc.Ticks - _reference.Ticks) / TimeSpan.TicksPerSecond);
         }

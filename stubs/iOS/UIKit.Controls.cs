@@ -95,6 +95,7 @@ namespace UIKit
         Time = 0,
         Date = 1,
         DateAndTime = 2,
+        CountDownTimer = 3,
     }
 
     /// <summary>Look of a date picker.</summary>

@@ -19,11 +19,11 @@ namespace UIKit
     public enum UIReturnKeyType : long
     {
         Default = 0,
+        Go = 1,
         Next = 4,
         Search = 6,
         Send = 7,
         Done = 9,
-        Continue = 11,
     }
 
     /// <summary>Asks whether a text field may change the characters in a range.</summary>

@@ -103,8 +103,8 @@ namespace EnCore.Presentation.Bindings
                     View.Mode = UIDatePickerMode.DateAndTime;
                     break;
                 case DateInputMode.TimeAndDuration:
-                    // TimeAndDuration is shown as a plain date picker.
-                    View.Mode = UIDatePickerMode.Date;
+                    // TimeAndDuration picks a duration with the count-down timer.
+                    View.Mode = UIDatePickerMode.CountDownTimer;
                     break;
                 default:
                     View.Mode = UIDatePickerMode.DateAndTime;
