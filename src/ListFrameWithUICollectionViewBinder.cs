@@ -117,8 +117,8 @@ namespace EnCore
 				// Each position sets both a vertical and a horizontal flag, so the same value
 				// works for vertical and horizontal layouts.
 				case ScrollPosition.CenteredVertically: return UICollectionViewScrollPosition.CenteredVertically | UICollectionViewScrollPosition.CenteredHorizontally;
-				case ScrollPosition.Bottom: return UICollectionViewScrollPosition.Bottom | UICollectionViewScrollPosition.Left;
-				case ScrollPosition.Top: return UICollectionViewScrollPosition.Top | UICollectionViewScrollPosition.Right;
+				case ScrollPosition.Bottom: return UICollectionViewScrollPosition.Bottom | UICollectionViewScrollPosition.Right;
+				case ScrollPosition.Top: return UICollectionViewScrollPosition.Top | UICollectionViewScrollPosition.Left;
 				default: return UICollectionViewScrollPosition.None;
 			}
 		}
@@ -202,7 +202,7 @@ namespace EnCore
 		}
 
 		float IScrollManager.MaxScrollOffset {
-			get { return (float)View.ContentSize.Height; }
+			get { return (float)(View.ContentSize.Height - View.Bounds.Height); }
 		}
 	}
 }

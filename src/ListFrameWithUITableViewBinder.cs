@@ -296,6 +296,11 @@ namespace EnCore
 
         void IScrollManager.ScrollToItem(int index, ScrollPosition position, bool animated)
         {
+            if (_adapter == null)
+            {
+                return;
+            }
+
             View.ScrollToRow(_adapter.GetIndexPathForItemIndex(index), (UITableViewScrollPosition)position, animated);
         }
 
@@ -377,6 +382,6 @@ namespace EnCore
             }
         }
 
-        float IScrollManager.MaxScrollOffset => (float)View.ContentSize.Height;
+        float IScrollManager.MaxScrollOffset => (float)(View.ContentSize.Height - View.Bounds.Height);
     }
 }

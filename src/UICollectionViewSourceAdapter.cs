@@ -241,7 +241,7 @@ namespace EnCore
 			}
 
 			(view as IBindableSupplementaryView<UICollectionView, UICollectionViewSource>)
-			?.BindSection(collectionView, this, _frame.GetCategoryModel(section.Category), section.Index, (UICollectionElementKindSection)Enum.Parse(typeof(UICollectionElementKindSection), (string)elementKind));
+			?.BindSection(collectionView, this, _frame.GetCategoryModel(section.Category), section.Index, elementKind.Equals(UICollectionElementKindSectionKey.Header) ? UICollectionElementKindSection.Header : UICollectionElementKindSection.Footer);
 
 			return view;
 		}
@@ -354,6 +354,8 @@ namespace EnCore
 			}
 
 
+			// A rebuild waits until the batch has ended: UIKit takes no ReloadData inside it.
+			var refresh = false;
 			CollectionView.PerformBatchUpdates(() => {
 				if (args.OldItems != null) {
 					for (var i = 0; i < args.OldItems.Count; i++) {
@@ -376,10 +378,9 @@ namespace EnCore
 										if (x.Items.Count == 0) {
 											_sections.Remove(x);
 											_sections.Foreach(s => s.Index = _sections.IndexOf(s));
-											// The key comes from the old item's category, which
-											// the frame may report differently after the item
-											// changed.
-											categoriesToDelete.Add(category ?? "NULL");
+											// The key is the section's own category, which the
+											// frame may report differently for the changed item.
+											categoriesToDelete.Add(x.Category ?? "NULL");
 											CollectionView.DeleteSections(NSIndexSet.FromIndex(x.Index));
 										}
 									}
@@ -404,7 +405,7 @@ namespace EnCore
 						// placed by index, so the view is rebuilt instead.
 						if (newIndex < _sections.Sum(x => x.Items.Count)) {
 							if (_sectionsByCategories.ContainsKey(category ?? "NULL") == false) {
-								Refresh();
+								refresh = true;
 								return;
 							}
 						}
@@ -430,6 +431,9 @@ namespace EnCore
 					}
 				}
 			}, null);
+
+			if (refresh)
+				Refresh();
 		}
 
 		private class Section

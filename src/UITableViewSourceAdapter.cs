@@ -742,7 +742,7 @@ namespace EnCore
                                         _sections.Foreach(s => s.Index = _sections.IndexOf(s));
 
                                         // Remove from sections dictionary
-                                        categoriesToRemove.Add(category ?? "NULL");
+                                        categoriesToRemove.Add(sec.Category ?? "NULL");
 
                                         // Remove section from table
                                         _tableView.DeleteSections(NSIndexSet.FromIndex(sec.Index), DefaultSectionDeleteAnimation);

@@ -54,8 +54,8 @@ namespace EnCore.iOS.Tests
         [Fact]
         public void Categories_BecomeSectionsWithBoundSupplementaryViews()
         {
-            _view.RegisterClassForSupplementaryView(typeof(SectionView), new NSString("Header"), "header");
-            _view.RegisterClassForSupplementaryView(typeof(SectionView), new NSString("Footer"), "header");
+            _view.RegisterClassForSupplementaryView(typeof(SectionView), UICollectionElementKindSectionKey.Header, "header");
+            _view.RegisterClassForSupplementaryView(typeof(SectionView), UICollectionElementKindSectionKey.Footer, "header");
             _frame.CategorySelector = s => s.Substring(0, 1);
             _frame.CategoryModelSelector = c => c.ToUpper();
 
@@ -96,6 +96,18 @@ namespace EnCore.iOS.Tests
             items.Add(added);
 
             Assert.Equal(new[] { "b1", "b2", added }, Items);
+        }
+
+        [Fact]
+        public void AnItemOfANewCategoryInsertedWithinTheList_ReloadsTheViewAfterTheBatch()
+        {
+            _frame.CategorySelector = s => s.Substring(0, 1);
+            var items = new ObservableCollection<string> { "a1", "b1" };
+            Show(items);
+
+            items.Insert(1, "c1");
+
+            Assert.Equal(new[] { "a1", "c1", "b1" }, Items);
         }
 
         [Theory]

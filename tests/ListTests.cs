@@ -191,6 +191,25 @@ namespace EnCore.iOS.Tests
             Assert.Equal(2, requests);
         }
 
+        [Fact]
+        public void ScrollManager_OnAnotherSourceFromTheProvider_DoesNotScroll()
+        {
+            _frame.ExtendBy<ITableViewSourceProvider>(new TableViewAdapterProvider((f, v) => new OtherSource()));
+            Show("a", "b");
+            var scroll = _frame.As<IScrollManager>();
+
+            scroll.ScrollToItem(1, ScrollPosition.Top, false);
+
+            Assert.Equal(0, scroll.ScrollOffset);
+        }
+
+        private class OtherSource : UITableViewSource
+        {
+            public override nint RowsInSection(UITableView tableview, nint section) => 0;
+
+            public override UITableViewCell GetCell(UITableView tableView, NSIndexPath indexPath) => null;
+        }
+
         private class Cell : BindableTableViewCell<string>
         {
             public string Item, Log = "";

@@ -273,6 +273,14 @@ namespace UIKit
         Footer,
     }
 
+    /// <summary>The kinds of a flow layout's section header and footer.</summary>
+    public static class UICollectionElementKindSectionKey
+    {
+        public static NSString Header { get; } = new NSString("UICollectionElementKindSectionHeader");
+
+        public static NSString Footer { get; } = new NSString("UICollectionElementKindSectionFooter");
+    }
+
     /// <summary>Called when an animated update has finished.</summary>
     public delegate void UICompletionHandler(bool finished);
 
@@ -619,6 +627,7 @@ namespace UIKit
         private readonly List<string> _kinds = new List<string>();
         private readonly UICollectionViewFlowLayout _layout;
         private UICollectionViewSource _source;
+        private bool _inBatch;
 
         public UICollectionView(CGRect frame, UICollectionViewLayout layout) : base(frame)
         {
@@ -659,8 +668,11 @@ namespace UIKit
         /// <summary>Null when no item is selected.</summary>
         public NSIndexPath[] GetIndexPathsForSelectedItems() => _list.SelectedPaths;
 
+        /// <summary>Throws inside PerformBatchUpdates, where UIKit takes inserts and deletes only.</summary>
         public void ReloadData()
         {
+            if (_inBatch)
+                throw new InvalidOperationException("ReloadData must not be called inside PerformBatchUpdates.");
             _list.Selected.Clear();
             Load();
         }
@@ -668,7 +680,15 @@ namespace UIKit
         /// <summary>Runs the updates (each one applied and checked as it comes), then the completion.</summary>
         public void PerformBatchUpdates(Action updates, UICompletionHandler completed)
         {
-            updates?.Invoke();
+            _inBatch = true;
+            try
+            {
+                updates?.Invoke();
+            }
+            finally
+            {
+                _inBatch = false;
+            }
             completed?.Invoke(true);
         }
 
