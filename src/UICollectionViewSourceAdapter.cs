@@ -360,7 +360,6 @@ namespace EnCore
 				if (args.OldItems != null) {
 					for (var i = 0; i < args.OldItems.Count; i++) {
 						var item = args.OldItems[i];
-						var category = _frame.GetItemCategory(item);
 						var categoriesToDelete = new List<string>();
 
 						foreach (var x in _sectionsByCategories.Values) {

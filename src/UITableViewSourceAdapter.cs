@@ -711,9 +711,6 @@ namespace EnCore
                 {
                     object item = args.OldItems[i];
 
-                    // Must return non null categories for default source !
-                    string category = _frame.GetItemCategory(item);
-
                     // Find item associated with its category
                     List<string> categoriesToRemove = new List<string>();
                     // Every section is scanned for the item, not only the one for its category.
