@@ -8,7 +8,7 @@ using Xunit;
 namespace EnCore.iOS.Tests
 {
     /// <summary>
-    /// Issue 8: commands, visibility and state, progress, choice, refresh, images, unbindable
+    /// Commands, visibility and state, progress, choice, refresh, images, unbindable
     /// views and the picker model.
     /// </summary>
     public class ControlTests

@@ -4,7 +4,7 @@ using Xunit;
 namespace EnCore.iOS.Tests
 {
     /// <summary>
-    /// Issue 4: the frame rules and the binding rules that every binder rests on.
+    /// The frame rules and the binding rules that every binder rests on.
     /// </summary>
     public class CoreTests
     {

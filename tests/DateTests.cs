@@ -7,7 +7,7 @@ using Xunit;
 namespace EnCore.iOS.Tests
 {
     /// <summary>
-    /// Issue "Dates": a DateTimeFrame picked with a UIDatePicker, and typed or picked in a UITextField.
+    /// A DateTimeFrame picked with a UIDatePicker, and typed or picked in a UITextField.
     /// </summary>
     public class DateTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace EnCore.iOS.Tests
 {
     /// <summary>
-    /// Issues 4 and 10: the start, main-thread dispatch and logging.
+    /// The start, main-thread dispatch and logging.
     /// </summary>
     public class StartTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace EnCore.iOS.Tests
 {
     /// <summary>
-    /// Issue "Text": showing text in labels, buttons, text and web views, and editing it in text
+    /// Showing text in labels, buttons, text and web views, and editing it in text
     /// fields, text views, search bars and a text field with a date picker.
     /// </summary>
     public class TextTests

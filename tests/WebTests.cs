@@ -14,7 +14,7 @@ using Xunit;
 namespace EnCore.iOS.Tests
 {
     /// <summary>
-    /// Issue 9: an IWebFrame in a WKWebView, and IWebManager; pages come from a server of the test's own.
+    /// An IWebFrame in a WKWebView, and IWebManager; pages come from a server of the test's own.
     /// </summary>
     public class WebTests : IDisposable
     {
