@@ -78,7 +78,7 @@ namespace EnCore
             return CalculateHeight((T)viewModel, width);
         }
 
-        protected abstract nfloat CalculateHeight(T viewModel, nfloat nwidth);
+        protected abstract nfloat CalculateHeight(T viewModel, nfloat width);
 
         public abstract void BindItem(T viewModel);
 

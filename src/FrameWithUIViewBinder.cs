@@ -42,15 +42,15 @@ namespace EnCore
             if (view == null)
                 return;
 
-            var controlaledVisibility = Frame.As<IManualControlledVisibility>();
+            var controlledVisibility = Frame.As<IManualControlledVisibility>();
 
-            if (controlaledVisibility == null)
+            if (controlledVisibility == null)
             {
                 view.Hidden = !Frame.IsVisible();
             }
             else
             {
-                controlaledVisibility.ApplyVisualState(view, Frame.IsVisible());
+                controlledVisibility.ApplyVisualState(view, Frame.IsVisible());
             }
 
         }

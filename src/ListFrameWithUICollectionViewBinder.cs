@@ -18,7 +18,7 @@ namespace EnCore
 	public class ListFrameWithUICollectionViewBinder : BindingController<UICollectionView, IListFrame>, IScrollManager
 	{
 		private INotifyCollectionChanged _lastDataSource;
-		private volatile bool _refreshSheduled;
+		private volatile bool _refreshScheduled;
 		private UICollectionViewSourceAdapter? _adapter;
 
 
@@ -98,7 +98,7 @@ namespace EnCore
 
 		private void ReloadViewData() {
 			// Clears the scheduled flag even when the reload is skipped below.
-			_refreshSheduled = false;
+			_refreshScheduled = false;
 
 			if (View == null)
 				return;

@@ -90,7 +90,7 @@ namespace EnCore
         /// </summary>
         private void UpdateSelectedItemsIndexes ()
         {
-            if (_refreshSheduled)
+            if (_refreshScheduled)
             {
                 return;
             }
@@ -254,11 +254,11 @@ namespace EnCore
             ReloadViewData();
         }
 
-        private volatile bool _refreshSheduled;
+        private volatile bool _refreshScheduled;
 
         private void ReloadViewData()
         {
-            _refreshSheduled = false;
+            _refreshScheduled = false;
             if (View == null)
             {
                 return;
