@@ -11,7 +11,7 @@ namespace EnCore
     /// Binds a web frame to a WKWebView and registers itself on the frame as its IWebManager for
     /// navigation and script calls.
     /// </summary>
-    public class WebFrameWithMKWebViewBinder : BindingController<WKWebView, IWebFrame>, IWebManager
+    public class WebFrameWithWKWebViewBinder : BindingController<WKWebView, IWebFrame>, IWebManager
     {
         /// <summary>
         /// WORKAROUND: Volatile property to prevent possible endless loop when updating both Content 
@@ -197,9 +197,9 @@ namespace EnCore
 
         class NavigationDelegate : WKNavigationDelegate
         {
-            private readonly WebFrameWithMKWebViewBinder _binder;
+            private readonly WebFrameWithWKWebViewBinder _binder;
 
-            public NavigationDelegate(WebFrameWithMKWebViewBinder binder)
+            public NavigationDelegate(WebFrameWithWKWebViewBinder binder)
             {
                 _binder = binder;
             }

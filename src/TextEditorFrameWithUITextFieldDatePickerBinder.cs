@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 
 namespace EnCore
 {
-    internal class TextEditorFrameWithUITextFieldDataPickerBinder : BindingController<UITextField, ITextEditorFrame>
+    internal class TextEditorFrameWithUITextFieldDatePickerBinder : BindingController<UITextField, ITextEditorFrame>
     {
         private UIDatePicker _picker;
         private UIGestureRecognizer _tap;
