@@ -227,13 +227,11 @@ namespace EnCore
         {
             if (Frame.Active)
             {
-                var str = Frame.Text ?? string.Empty;
-                View.Text = str;
+                View.Text = Frame.Text ?? string.Empty;
                 return;
             }
 
-            var display = Frame.DisplayText ?? string.Empty;
-            View.Text = display;
+            View.Text = Frame.DisplayText ?? string.Empty;
         }
 
         void UpdateHint()
@@ -260,7 +258,7 @@ namespace EnCore
 
         void UpdateInterval()
         {
-            _picker.MinuteInterval = (nint)Frame.MinuteInterval;
+            _picker.MinuteInterval = Frame.MinuteInterval;
         }
 
         /// <summary>

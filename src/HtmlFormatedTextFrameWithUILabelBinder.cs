@@ -43,8 +43,7 @@ namespace EnCore
             // A parse failure is logged to the console and leaves the previous text in place.
             try
             {
-                var attributedStringWithFonts = GetAttributedString();
-                View.AttributedText = attributedStringWithFonts;
+                View.AttributedText = GetAttributedString();
             }
             catch (Exception ex)
             {

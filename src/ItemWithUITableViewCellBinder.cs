@@ -15,9 +15,9 @@ namespace EnCore
 
         protected override void Bind()
         {
-            if (View is IBindableCell)
+            if (View is IBindableCell cell)
             {
-                (View as IBindableCell).BindItem(Frame);
+                cell.BindItem(Frame);
             }
         }
     }

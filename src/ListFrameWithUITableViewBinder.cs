@@ -285,13 +285,13 @@ namespace EnCore
                 return;
             }
 
-            int indexOf = Frame.IndexOf(item);
+            int index = Frame.IndexOf(item);
             // Items not found in the frame are ignored rather than scrolled to.
-            if (indexOf == -1)
+            if (index == -1)
             {
                 return;
             }
-            View.ScrollToRow(_adapter.GetIndexPathForItemIndex(indexOf), (UITableViewScrollPosition)position, animated);
+            View.ScrollToRow(_adapter.GetIndexPathForItemIndex(index), (UITableViewScrollPosition)position, animated);
         }
 
         void IScrollManager.ScrollToItem(int index, ScrollPosition position, bool animated)

@@ -51,7 +51,7 @@ namespace EnCore
             int index = 0;
             foreach (string item in Frame.Items)
             {
-                View.InsertSegment(item.ToString(), index, false);
+                View.InsertSegment(item, index, false);
                 index += 1;
             }
         }

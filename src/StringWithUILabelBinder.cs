@@ -18,7 +18,7 @@ namespace EnCore
             if (View.AttributedText != null && View.AttributedText is NSMutableAttributedString)
             {
                 //save attributes
-                NSMutableAttributedString attributedText = (NSMutableAttributedString)((NSMutableAttributedString)View.AttributedText).MutableCopy();
+                NSMutableAttributedString attributedText = (NSMutableAttributedString)View.AttributedText.MutableCopy();
                 //change text
                 attributedText.MutableString.SetString(new NSString(Frame ?? string.Empty));
                 View.AttributedText = attributedText;

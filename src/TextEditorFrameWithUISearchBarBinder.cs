@@ -195,13 +195,11 @@ namespace EnCore
         {
             if (Frame.Active)
             {
-                var editText = Frame.Text ?? string.Empty;
-                View.Text = editText;
+                View.Text = Frame.Text ?? string.Empty;
             }
             else
             {
-                var text = Frame.DisplayText ?? string.Empty;
-                View.Text = text;
+                View.Text = Frame.DisplayText ?? string.Empty;
             }
         }
 

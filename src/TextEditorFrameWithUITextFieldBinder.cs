@@ -159,7 +159,7 @@ namespace EnCore
             }
             
             if (args.PropertyName == nameof(Frame.DoneToolbarButtonName)) {
-                UpdateDoneToolbar();;
+                UpdateDoneToolbar();
             }
         }
 
@@ -175,13 +175,11 @@ namespace EnCore
         {
             if (Frame.Active)
             {
-                var editText = Frame.Text ?? string.Empty;
-                View.Text = editText;
+                View.Text = Frame.Text ?? string.Empty;
             }
             else
             {
-                var text = Frame.DisplayText ?? string.Empty;
-                View.Text = text;
+                View.Text = Frame.DisplayText ?? string.Empty;
             }
         }
 

@@ -47,8 +47,8 @@ namespace EnCore
         {
             DateTime date;
 
-            if (Frame is ValueEditorFrame<DateTime>)
-                date = (Frame as ValueEditorFrame<DateTime>).Value;
+            if (Frame is ValueEditorFrame<DateTime> valueFrame)
+                date = valueFrame.Value;
             else
                 DateTime.TryParse(Frame.Text, null, System.Globalization.DateTimeStyles.AssumeLocal, out date);
             
@@ -68,9 +68,9 @@ namespace EnCore
             // Converts the picker's date to local time before it is stored.
             var date = ((DateTime)_picker.Date).ToLocalTime();
                 
-            if (Frame is ValueEditorFrame<DateTime>)
+            if (Frame is ValueEditorFrame<DateTime> valueFrame)
             {
-                (Frame as ValueEditorFrame<DateTime>).Value = date;
+                valueFrame.Value = date;
                 return;
             }
                 

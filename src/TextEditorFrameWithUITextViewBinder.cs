@@ -145,7 +145,7 @@ namespace EnCore
             }
             
             if (args.PropertyName == nameof(Frame.DoneToolbarButtonName)) {
-                UpdateDoneToolbar();;
+                UpdateDoneToolbar();
             }
         }
 
